@@ -1,0 +1,45 @@
+using Unity.Netcode;
+using UnityEngine;
+
+public static class ExtensionMethods
+{
+    public static void WriteValueSafe(this FastBufferWriter writer, in MutatorSettings mutatorSettings)
+    {
+        WriteValueSafe(writer, in mutatorSettings);
+    }
+    public static void ReadValueSafe(this FastBufferReader reader, out MutatorSettings mutatorSettings)
+    {
+        // Reads a string and throws it away, so each read yields default MutatorSettings and the
+        // reader still advances past that string.
+        reader.ReadValueSafe(out string _);
+        mutatorSettings = new MutatorSettings();
+    }
+    public static void SerializeValue<TReaderWriter>(this BufferSerializer<TReaderWriter> bufferSerializer, ref MutatorSettings mutatorSettings) where TReaderWriter : IReaderWriter
+    {
+        if (bufferSerializer.IsReader)
+        {
+            // The reader receives a fresh instance rather than whatever the ref held before.
+            mutatorSettings = new MutatorSettings();
+        }
+        SerializeValue(bufferSerializer, ref mutatorSettings);
+    }
+
+    public static void WriteValueSafe(this FastBufferWriter writer, in Setting mutatorSettings)
+    {
+        WriteValueSafe(writer, in mutatorSettings);
+    }
+    public static void ReadValueSafe(this FastBufferReader reader, out Setting mutatorSettings)
+    {
+        // Like the MutatorSettings read, the string is skipped and a default Setting is returned.
+        reader.ReadValueSafe(out string _);
+        mutatorSettings = new Setting();
+    }
+    public static void SerializeValue<TReaderWriter>(this BufferSerializer<TReaderWriter> bufferSerializer, ref Setting mutatorSettings) where TReaderWriter : IReaderWriter
+    {
+        if (bufferSerializer.IsReader)
+        {
+            mutatorSettings = new Setting();
+        }
+        SerializeValue(bufferSerializer, ref mutatorSettings);
+    }
+}
