@@ -1,4 +1,4 @@
-using BridgeGapMutator;
+using static BridgeGapMutator;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

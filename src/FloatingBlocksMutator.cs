@@ -77,11 +77,11 @@ public class FloatingBlocksMutator : Mutator, Mutator.IMutatorSlider
         // Truncated toward zero, for example 9 tiles at 50 percent gives 4.
         int numTilesToBeOccupied = (int)(gameManager.Tiles.Length * (currentSpawnPercentage / 100f));
 
-        // Loops until the count goes past the target, so it spawns one more block than
-        // numTilesToBeOccupied, for example 5 blocks for a target of 4. Picks that land on
-        // occupied tiles are retried, so a grid with too few free tiles keeps this loop from
-        // ending.
-        while (!(tilesCount > numTilesToBeOccupied))
+        int freeTilesCount = System.Array.FindAll(gameManager.Tiles, tile => !tile.AssignedCounter).Length;
+
+        // Loops until numTilesToBeOccupied blocks are spawned, for example 4 blocks for a target
+        // of 4, or until the free tiles run out. Picks that land on occupied tiles are retried.
+        while (tilesCount < numTilesToBeOccupied && tilesCount < freeTilesCount)
         {
             // get a random index
             int tileIndex = Random.Range(0, gameManager.Tiles.Length);

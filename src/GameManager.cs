@@ -326,7 +326,7 @@ public class GameManager : NetworkBehaviour
             Tiles[i] = tileObjects[i].GetComponent<Tile>();
             Tiles[i].GetComponent<Tile>().Index = i;
             
-            TotalTileCount = i;
+            TotalTileCount = i + 1;
         }
 
         PlayerCount = MatchmakingSystem.IsOnline ? matchmakingSystem.ConnectedClients + 1 : MatchmakingSystem.MinimumGamePlayers;

@@ -577,8 +577,8 @@ public class LobbyMenu : Menu
         connectedLobbyName.text = gameLobby.ConnectedLobby.Name;
         connectedLobbyPassword.text = savedLobbyPassword;
 
-        List<Player> playerDatas = gameLobby.ConnectedLobby.Players;
-        foreach (Player playerData in playerDatas)
+        List<Unity.Services.Lobbies.Models.Player> playerDatas = gameLobby.ConnectedLobby.Players;
+        foreach (Unity.Services.Lobbies.Models.Player playerData in playerDatas)
         {
             // Players whose lobby data lacks the name or network ID keys are skipped and their
             // slot stays as it was.

@@ -458,7 +458,7 @@ public partial class Player : NetworkBehaviour {
         //Update highest score
         if (HighestScoreStreak < ScoreStreak.Value) {
             HighestScoreStreak = ScoreStreak.Value;
-            gameOverMenu.UpdateMatchStatistic(6);
+            gameOverMenu.UpdateMatchStatistic(5);
         }
         //Update your score streak text
         scoreStreakText.text = scoreStreakLabel + newStreak;

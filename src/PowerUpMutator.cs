@@ -80,17 +80,17 @@ public abstract class PowerUpMutator : Mutator
 
 
     /// <summary>
-    /// Random.Range with ints excludes the upper bound, so the roll is 0 to 99. Only a roll above
-    /// spawnChance blocks a spawn. With spawnChance 5, rolls 0 to 5 spawn, which is 6 in 100, and a
-    /// chance of 0 still spawns on a roll of 0. The same player never receives two spawns in a row.
-    /// The starting value of -1 lets either player receive the first one.
+    /// Random.Range with ints excludes the upper bound, so the roll is 0 to 99. A roll of
+    /// spawnChance or above blocks a spawn. With spawnChance 5, rolls 0 to 4 spawn, which is 5 in
+    /// 100; a chance of 0 never spawns and 100 always does. The same player never receives two
+    /// spawns in a row. The starting value of -1 lets either player receive the first one.
     /// </summary>
     public bool ShouldSpawn(bool isEnabled, int spawnChance, int nextPlayersIndex)
     {
         // If it is currently too soon to spawn another power up for the incoming player, or cannot spawn, don't spawn
         if (isEnabled == false ||
             previousPlayerToGetPowerUp == nextPlayersIndex ||
-            Random.Range(0, 100) > spawnChance)
+            Random.Range(0, 100) >= spawnChance)
         {
             return false;
         }

@@ -85,7 +85,7 @@ public class SidePanelMenuButtons : NetworkBehaviour
             return;
         }
 
-        matchmakingSystem.LoadMainMenu(true);
+        matchmakingSystem.LoadMainMenu(true, LoadSceneMode.Single, false);
     }
 
 } // SidePanelMenuButtons

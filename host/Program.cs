@@ -1,0 +1,45 @@
+// The start program: registers the game's three scenes, loads scene 0, runs the frame loop in real time and takes
+// the player's typed commands, printing what the screen shows after each one.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        if (int.TryParse(Environment.GetEnvironmentVariable("KINECTRIS_SEED"), out int seed)) UnityEngine.Random.InitState(seed);
+        EngineLoop.Logged += message => Console.Error.WriteLine(message);
+        EngineLoop.RegisterScene("Bootstrap", BootstrapScene.Build);
+        EngineLoop.RegisterScene("Main Menu", MainMenuScene.Build);
+        EngineLoop.RegisterScene("Kinectris", GameScene.Build);
+        EngineLoop.SetExecutionOrder(typeof(GameManager), -100);
+        EngineLoop.Start();
+        Commands.Run(1.5f);
+        Console.WriteLine(ScreenPrinter.Print());
+
+        var lines = new BlockingCollection<string>();
+        var reader = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) lines.Add(line);
+            lines.CompleteAdding();
+        }) { IsBackground = true };
+        reader.Start();
+
+        while (!EngineLoop.QuitRequested)
+        {
+            if (lines.TryTake(out string line, 10))
+            {
+                Console.WriteLine("> " + line);
+                if (!Commands.Execute(line)) break;
+                if (!EngineLoop.QuitRequested) Console.WriteLine(ScreenPrinter.Print());
+            }
+            else if (lines.IsCompleted) break;
+            else Commands.Run(0f);
+        }
+        Console.WriteLine("Game closed.");
+        return 0;
+    }
+}

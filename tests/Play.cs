@@ -1,0 +1,35 @@
+// Drives the start program as a player does: typed commands in, the printed screen out.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+public static class Play
+{
+    /// <summary>Starts the game with its own saved options file, types the commands and returns all it printed.</summary>
+    public static string Run(string prefsFile, params string[] commands)
+    {
+        string host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
+        var start = new ProcessStartInfo("dotnet", $"\"{host}\"")
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+        };
+        start.Environment["KINECTRIS_PLAYERPREFS"] = prefsFile ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs");
+        start.Environment["KINECTRIS_SEED"] = "7";
+        using Process process = Process.Start(start);
+        var errors = process.StandardError.ReadToEndAsync();
+        var output = process.StandardOutput.ReadToEndAsync();
+        foreach (string command in commands.Append("quit")) process.StandardInput.WriteLine(command);
+        process.StandardInput.Close();
+        if (!process.WaitForExit(180_000)) { process.Kill(true); throw new TimeoutException("The game did not close: " + output.Result); }
+        return output.Result + "\n[stderr]\n" + errors.Result;
+    }
+
+    /// <summary>The screen printed after the last command.</summary>
+    public static string LastScreen(string output)
+    {
+        string stdout = output.Substring(0, output.IndexOf("\n[stderr]", StringComparison.Ordinal));
+        int last = stdout.LastIndexOf("\n> ", StringComparison.Ordinal);
+        return last < 0 ? stdout : stdout.Substring(last);
+    }
+}
