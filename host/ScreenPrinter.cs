@@ -14,7 +14,8 @@ public static class ScreenPrinter
         var screen = new StringBuilder();
         screen.AppendLine("== " + SceneManager.GetActiveScene().name + " ==");
         foreach (TMP_Text text in Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.InstanceID))
-            if (text.enabled && !string.IsNullOrEmpty(text.text)) screen.AppendLine($"  {text.name}: {text.text.Replace("\n", " / ")}");
+            if (text.enabled && !string.IsNullOrEmpty(text.text))
+                screen.AppendLine($"  {text.name}: {text.text.Replace("\n", " / ")}{(text.color == Color.yellow ? " *" : "")}");
         var controls = Object.FindObjectsByType<Selectable>(FindObjectsSortMode.InstanceID).Where(s => s.enabled && !s.GetComponent<Tile>()).ToList();
         string buttons = string.Join(", ", controls.OfType<Button>().Where(b => b.interactable).Select(b => b.name));
         if (buttons != "") screen.AppendLine("  [buttons] " + buttons);

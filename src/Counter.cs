@@ -312,6 +312,8 @@ public class Counter : NetworkBehaviour, ITether
     {
         foreach (Counter counter in allCounters)
         {
+            // Freed at once: Destroy waits for the end of the frame, and the tiles are refreshed before then.
+            if (counter.parentTile) counter.parentTile.UnassignCounter(counter);
             Destroy(counter.gameObject);
         }
     }

@@ -65,13 +65,17 @@ public static class GameScene
         GameObject bridge = EngineLoop.BuildPrefab(() => CounterPrefab<Counter>("Bridge Gap", "BridgeGap", Counter.CounterTypes.PowerUp, "", 0.1f, GravityMutator.GravityStrengths.Weak, squashVFX));
         GameObject fling = EngineLoop.BuildPrefab(() => CounterPrefab<FlingCounter>("Fling", "Fling", Counter.CounterTypes.PowerUp, "", 0.1f, GravityMutator.GravityStrengths.Weak, squashVFX));
 
-        // The game-over menu: its panel is on screen while the animator's "Visible" is true.
+        // The game-over menu: its panel is on screen while the animator's "Visible" is true, and off screen from the
+        // start, once the scene's scripts have found its statistics.
         GameObject gameOverRoot = Ui.Node("Game Over Menu", canvas.transform);
         var gameOverAnimator = gameOverRoot.AddComponent<Animator>();
         var gameOver = gameOverRoot.AddComponent<GameOverMenu>();
-        GameObject gameOverPanel = Ui.Node("Game Over Panel", gameOverRoot.transform, active: false);
+        GameObject gameOverPanel = Ui.Node("Game Over Panel", gameOverRoot.transform);
         gameOverAnimator.BoolChanged += (name, value) => { if (name == "Visible") gameOverPanel.SetActive(value); };
-        GameObject statistics = Ui.Node("Statistics", gameOverPanel.transform, active: false);
+        UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> hide = null;
+        hide = (scene, mode) => { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= hide; if (gameOverPanel) gameOverPanel.SetActive(false); };
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += hide;
+        GameObject statistics = Ui.Node("Statistics", gameOverPanel.transform);
         var statisticsMenu = statistics.AddComponent<StatisticsMenu>();
         statisticsMenu.Set("parentMenu", gameOver);
         var outcome = Ui.Text("Outcome", statistics.transform);

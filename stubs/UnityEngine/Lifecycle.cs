@@ -105,36 +105,33 @@ namespace UnityEngine
             return found;
         }
 
+        /// <summary>Destroys now: every script of the object and its children gets OnDisable and OnDestroy while all
+        /// of them are still there, then all are marked destroyed.</summary>
         internal static void DestroyNow(Object obj)
         {
             if (obj.isDestroyed) return;
-            if (obj is GameObject go)
-            {
-                foreach (Transform child in go.transform.children.ToList()) DestroyNow(child.gameObject);
-                foreach (Component c in go.components.ToList()) DestroyComponent(c);
-                go.isDestroyed = true;
-                go.transform.isDestroyed = true;
-                if (go.transform.parent != null && !go.transform.parent.isDestroyed) go.transform.parent.children.Remove(go.transform);
-                GameObject.Forget(go);
-            }
-            else if (obj is Component c && !(c is Transform))
-            {
-                DestroyComponent(c);
-                c.gameObject.components.Remove(c);
-            }
-        }
-
-        private static void DestroyComponent(Component c)
-        {
-            if (c.isDestroyed) return;
-            if (c is MonoBehaviour mb)
+            var gameObjects = new List<GameObject>();
+            if (obj is GameObject go) Collect(go, gameObjects);
+            List<Component> components = obj is Component single
+                ? (single is Transform ? new List<Component>() : new List<Component> { single })
+                : gameObjects.SelectMany(g => g.components).ToList();
+            foreach (MonoBehaviour mb in components.OfType<MonoBehaviour>())
             {
                 mb.StopAllCoroutines();
                 if (mb.enabledCalled) { mb.enabledCalled = false; Call(mb, "OnDisable"); }
-                if (mb.awoken) Call(mb, "OnDestroy");
             }
-            c.OnComponentDestroyed();
-            if (!(c is Transform)) c.isDestroyed = true;
+            foreach (MonoBehaviour mb in components.OfType<MonoBehaviour>()) if (mb.awoken) Call(mb, "OnDestroy");
+            foreach (Component c in components) { c.OnComponentDestroyed(); c.isDestroyed = true; }
+            if (obj is Component component) { component.gameObject.components.Remove(component); return; }
+            Transform parent = ((GameObject)obj).transform.parent;
+            if (parent != null && !parent.isDestroyed) parent.children.Remove(((GameObject)obj).transform);
+            foreach (GameObject g in gameObjects) { g.isDestroyed = true; GameObject.Forget(g); }
+        }
+
+        private static void Collect(GameObject go, List<GameObject> found)
+        {
+            found.Add(go);
+            foreach (Transform child in go.transform.children) Collect(child.gameObject, found);
         }
     }
 
