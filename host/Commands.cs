@@ -60,7 +60,7 @@ public static class Commands
             default: error = "Unknown command: " + words[0] + " (commands: click, set, hover, unhover, key, mouse, rightdown, rightup, wait, show, quit)"; break;
         }
         if (error != null) Console.WriteLine(error);
-        else Run(0.3f);
+        else Run(0.25f);
         return true;
     }
 
@@ -73,7 +73,9 @@ public static class Commands
         Button button = Named(name).Select(g => g.GetComponent<Button>()).FirstOrDefault(b => b && b.enabled);
         if (!button) return "No button on screen named: " + name;
         if (!button.interactable) return name + " can't be pressed now.";
-        button.onClick.Invoke();
+        // As the engine's event system does in Update: after the frame's physics, so what the click destroys is gone at
+        // the end of that frame, before the next physics step.
+        System.Threading.SynchronizationContext.Current.Post(_ => button.onClick.Invoke(), null);
         return null;
     }
 
@@ -81,6 +83,7 @@ public static class Commands
     {
         GameObject target = Named(name).FirstOrDefault(g => g.GetComponent<Selectable>());
         if (!target) return "No control on screen named: " + name;
+        if (!target.GetComponent<Selectable>().interactable) return name + " can't be changed now.";
         if (target.TryGetComponent(out Toggle toggle))
         {
             bool? on = value.ToLowerInvariant() switch { "on" or "true" or "1" => true, "off" or "false" or "0" => false, _ => null };

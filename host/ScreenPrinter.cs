@@ -13,6 +13,9 @@ public static class ScreenPrinter
     {
         var screen = new StringBuilder();
         screen.AppendLine("== " + SceneManager.GetActiveScene().name + " ==");
+        if (GameObject.Find("Loading Screen")) screen.AppendLine("  [loading screen]");
+        BackgroundCounter[] falling = Object.FindObjectsByType<BackgroundCounter>(FindObjectsSortMode.None);
+        if (falling.Length > 0) screen.AppendLine($"  [background] {falling.Count(c => c.IsOnScreen)} counters falling");
         foreach (TMP_Text text in Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.InstanceID))
             if (text.enabled && !string.IsNullOrEmpty(text.text))
                 screen.AppendLine($"  {text.name}: {text.text.Replace("\n", " / ")}{(text.color == Color.yellow ? " *" : "")}");
@@ -31,6 +34,14 @@ public static class ScreenPrinter
             };
             if (value != null) screen.AppendLine($"  [{control.name}] {value}");
         }
+        // Lit power-up icons (collected) and the pointer's helper icon; the open selection wheel's options and where they are.
+        string icons = string.Join(", ", Object.FindObjectsByType<Image>(FindObjectsSortMode.InstanceID)
+            .Where(i => i.enabled && i.color == Color.white && (i.CompareTag("Power-Up Icon") || i.CompareTag("Cursor Helper Icon")))
+            .Select(i => i.CompareTag("Power-Up Icon") ? i.name : "pointer shows " + i.sprite?.name));
+        if (icons != "") screen.AppendLine("  [icons] " + icons);
+        string wheel = string.Join(", ", Object.FindObjectsByType<SelectionWheelOption>(FindObjectsSortMode.InstanceID)
+            .Select(o => $"{o.name} at {o.transform.position.x:0} {o.transform.position.y:0}"));
+        if (wheel != "") screen.AppendLine("  [wheel] " + wheel);
         GameManager gameManager = Object.FindFirstObjectByType<GameManager>();
         if (gameManager && gameManager.Tiles != null) screen.Append(Board(gameManager));
         return screen.ToString().TrimEnd();
@@ -38,7 +49,9 @@ public static class ScreenPrinter
 
     private static string Board(GameManager gameManager)
     {
-        int columns = GameObject.FindGameObjectWithTag("Tile Grid").GetComponent<GridLayoutGroup>().constraintCount;
+        GameObject grid = GameObject.FindGameObjectWithTag("Tile Grid");
+        if (!grid.GetComponent<Animator>().GetBool("Open")) return "  [board] closed\n";
+        int columns = grid.GetComponent<GridLayoutGroup>().constraintCount;
         var board = new StringBuilder("  [board] " + (gameManager.GameOver ? "match over" : gameManager.WhoseTurnIsIt.Name + " to play") + "\n");
         for (int i = 0; i < gameManager.Tiles.Length; i++)
         {

@@ -29,6 +29,7 @@ public static class Play
     public static string LastScreen(string output)
     {
         string stdout = output.Substring(0, output.IndexOf("\n[stderr]", StringComparison.Ordinal));
+        if (stdout.Contains("\n> quit\n")) stdout = stdout.Substring(0, stdout.LastIndexOf("\n> quit\n", StringComparison.Ordinal));
         int last = stdout.LastIndexOf("\n> ", StringComparison.Ordinal);
         return last < 0 ? stdout : stdout.Substring(last);
     }

@@ -17,6 +17,8 @@ public static class GameScene
 
     public static void Build()
     {
+        // A set seed makes each match repeatable, whatever the menus drew before it.
+        if (int.TryParse(Environment.GetEnvironmentVariable("KINECTRIS_SEED"), out int seed)) UnityEngine.Random.InitState(seed);
         var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         camera.orthographicSize = 6f;
         camera.transform.position = new Vector3(0, 0, -10);
@@ -36,6 +38,7 @@ public static class GameScene
         cursorIcon.gameObject.AddComponent<CursorScript>().Set("defaultCursor", Ui.Texture("Default Cursor")).Set("cursorHelperIcon", cursorIcon);
 
         new GameObject("Timeline") { tag = "Timeline" }.AddComponent<Timeline>();
+        new GameObject("Probe").AddComponent<DebugProbe>();
 
         // The side panel: turn, score to win, maximum turns, tile coordinates, the hovered counter's properties,
         // the players' scores and streaks, the mutators and the restart, main menu and quit buttons.
@@ -122,29 +125,31 @@ public static class GameScene
                 .Set("icon", Ui.Sprite(name + " Icon")).Set("tileSprite", Ui.Sprite("Tile")).Set("tickSprite", Ui.Sprite("Tick"));
             return mutator;
         }
-        Slider MutatorSlider(Mutator mutator, string name, float min, float max, float value)
+        Slider MutatorSlider(Mutator mutator, string name, float min, float max, float value, UnityEngine.Events.UnityAction onChanged)
         {
             GameObject setting = Ui.Node(name + " Setting", mutator.transform);
             Ui.Text(name + " Value", setting.transform);
-            return Ui.Slider(name, setting.transform, min, max, value);
+            return Ui.Slider(name, setting.transform, min, max, value, _ => onChanged());
         }
+        // A player's power-up icon: shown while its mutator is on, black until the power-up is collected.
+        Image Icon(string name, Transform parent) { Image icon = Ui.Image(name, parent, "Power-Up Icon", false); icon.color = Color.black; return icon; }
         void PowerUp(PowerUpMutator mutator, PowerUpMutator.PowerUpTypes type, GameObject prefab, int chance)
         {
             GameObject effect = EngineLoop.BuildPrefab(() => Effect(mutator.name + " Effect", false));
             mutator.Set("powerUpType", type).Set("spawnChance", chance).Set("powerUpPrefab", prefab)
-                .Set("crossPowerUpIcon", Ui.Image("Cross " + mutator.name + " Icon", mutator.transform))
-                .Set("circlePowerUpIcon", Ui.Image("Circle " + mutator.name + " Icon", mutator.transform))
+                .Set("crossPowerUpIcon", Icon("Cross " + mutator.name + " Icon", mutator.transform))
+                .Set("circlePowerUpIcon", Icon("Circle " + mutator.name + " Icon", mutator.transform))
                 .Set("onUseParticleEffect", effect).Set("onUseSound", Ui.Clip(mutator.name + " Sound"));
         }
         var floating = MakeMutator<FloatingBlocksMutator>("Floating Blocks", "FloatingBlocksMutator", Mutator.MutatorTypes.FloatingBlocks, "Floating Block");
-        floating.Set("floatingBlockPrefab", block).Set("spawnPercentageSlider", MutatorSlider(floating, "Floating Blocks Percentage", 0, 40, 10));
+        floating.Set("floatingBlockPrefab", block).Set("spawnPercentageSlider", MutatorSlider(floating, "Floating Blocks Percentage", 0, 40, 10, floating.SetSpawnPercentage));
         var bridgeGap = MakeMutator<BridgeGapMutator>("Bridge Gap", "BridgeGapMutator", Mutator.MutatorTypes.BridgeGap, "BridgeGap");
         PowerUp(bridgeGap, PowerUpMutator.PowerUpTypes.BridgeGapMutator, bridge, 5);
-        bridgeGap.Set("spawnPercentageSlider", MutatorSlider(bridgeGap, "Bridge Gap Spawn Chance", 0, 100, 5));
+        bridgeGap.Set("spawnPercentageSlider", MutatorSlider(bridgeGap, "Bridge Gap Spawn Chance", 0, 100, 5, bridgeGap.SetSpawnPercentage));
         var bombMutator = MakeMutator<BombMutator>("Bomb", "BombMutator", Mutator.MutatorTypes.Bomb, "Bomb");
         PowerUp(bombMutator, PowerUpMutator.PowerUpTypes.BombMutator, bomb, 8);
         var gravity = MakeMutator<GravityMutator>("Gravity", "GravityMutator", Mutator.MutatorTypes.Gravity, "");
-        gravity.Set("gravityStrengthSlider", MutatorSlider(gravity, "Gravity Strength", 0, 1, 0));
+        gravity.Set("gravityStrengthSlider", MutatorSlider(gravity, "Gravity Strength", 0, 1, 0, gravity.SetGravityStrength));
         var flingMutator = MakeMutator<FlingMutator>("Fling", "FlingMutator", Mutator.MutatorTypes.Fling, "Fling");
         PowerUp(flingMutator, PowerUpMutator.PowerUpTypes.FlingMutator, fling, 8);
 
@@ -188,7 +193,7 @@ public static class GameScene
             tileObject.AddComponent<Button>().onClick.AddListener(tile.Place);
             var trigger = tileObject.AddComponent<BoxCollider2D>();
             trigger.isTrigger = true;
-            trigger.size = new Vector2(0.2f, 0.2f);
+            trigger.size = new Vector2(0.1f, 0.1f); // with the 0.9 counter box, a counter is in one tile at a time
             Commands.PointerHandlers[tileObject] = (() => { tile.ShowCounterProperties(true); tile.Highlight(true); },
                                                     () => { tile.ShowCounterProperties(false); tile.Highlight(false); });
             tiles[i] = tileObject;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's 2D physics: Rigidbody2D, Collider2D/BoxCollider2D, Joint2D/SpringJoint2D (settings only,
-// not simulated) and Physics2D.Simulate, a plain axis-separated box sweep with gravity, drag and trigger messages.
+// not simulated) and Physics2D.Simulate, a plain axis-separated box sweep with gravity, drag, friction and trigger
+// messages.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,7 +57,14 @@ namespace UnityEngine
             }
             force = Vector2.zero;
             Vector2 d = target.HasValue ? target.Value - pos : v * dt;
-            if (type == RigidbodyType2D.Dynamic) { pos.x += Sweep(d.x, 0); pos.y += Sweep(d.y, 1); }
+            if (type == RigidbodyType2D.Dynamic)
+            {
+                pos.x += Sweep(d.x, 0);
+                float dy = Sweep(d.y, 1);
+                // Resting on a box, the sliding slows by friction (the default material's 0.4) until it stops.
+                if (dy > d.y) v.x = Math.Sign(v.x) * Math.Max(0f, Math.Abs(v.x) - Physics2D.Friction * Math.Abs(Physics2D.gravity.y * gravityScale) * dt);
+                pos.y += dy;
+            }
             else pos += d;
             Write();
         }
@@ -147,6 +155,7 @@ namespace UnityEngine
     public static class Physics2D
     {
         internal const float Eps = 1e-4f;
+        internal const float Friction = 0.4f;
         private static HashSet<(Rigidbody2D body, Collider2D trigger)> touching = new HashSet<(Rigidbody2D, Collider2D)>();
 
         public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);

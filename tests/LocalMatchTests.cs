@@ -1,0 +1,161 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>Jobs J1, J2 and J5–J10 and the scoring rules, played through the start program.</summary>
+public class LocalMatchTests
+{
+    /// <summary>A local match with the short preset: 16 columns, 8 rows (bottom row 112–127), 4 to win, 40 turns.</summary>
+    private static string[] Short(params string[] then) =>
+        new[] { "click Play", "click Local Match", "set Match Preset Short", "click Play Local", "wait 2.5" }.Concat(then).ToArray();
+
+    private static string[] Tiles(params int[] tiles) => tiles.Select(t => "click Tile " + t).ToArray();
+
+    private static string Screen(params string[] commands) => Play.LastScreen(Play.Run(null, commands));
+
+    /// <summary>The screen printed right after the given command.</summary>
+    private static string After(string output, string command)
+    {
+        int start = output.IndexOf("\n> " + command + "\n", StringComparison.Ordinal);
+        int end = output.IndexOf("\n> ", start + 3, StringComparison.Ordinal);
+        return output.Substring(start, (end < 0 ? output.Length : end) - start);
+    }
+
+    [Fact]
+    public void StartLoadsTheMainMenuWithFallingCounters()
+    {
+        string output = Play.Run(null, "wait 1");
+        Assert.StartsWith("== Main Menu ==", output);
+        Assert.Matches(@"\[background\] [1-9]\d* counters falling", Play.LastScreen(output));
+    }
+
+    [Fact]
+    public void QuitAsksFirstAndPlayOpensThePlayMenu()
+    {
+        string output = Play.Run(null, "click Quit", "click Cancel", "wait 0.3", "click Play", "click Quit", "click Confirm", "wait 0.5", "show");
+        Assert.Contains("Confirm Question: Are you sure?", After(output, "click Quit"));
+        Assert.Contains("Local Match", After(output, "click Play"));
+        Assert.Contains("Game closed.", output);
+        Assert.DoesNotContain("> show", output);
+    }
+
+    [Fact]
+    public void PlayLocalCoversTheScreenThenOpensTheGrid()
+    {
+        string output = Play.Run(null, "click Play", "click Local Match", "set Match Preset Short", "click Play Local", "wait 2.5");
+        Assert.Contains("[loading screen]", After(output, "click Play Local"));
+        string screen = Play.LastScreen(output);
+        Assert.Contains("== Kinectris ==", screen);
+        Assert.DoesNotContain("[loading screen]", screen);
+        Assert.Contains("[board] Cross to play\n" + string.Concat(Enumerable.Repeat("  ----------------\n", 7)) + "  ................", screen);
+    }
+
+    [Fact]
+    public void CountersGoOnTheBottomRowOrOnACounterAndTurnsAlternate()
+    {
+        string output = Play.Run(null, Short(Tiles(112, 50, 96, 113).Append("hover Tile 112").ToArray()));
+        Assert.Contains("Current Turn Number: 2", After(output, "click Tile 50"));
+        string screen = Play.LastScreen(output);
+        Assert.Contains("Current Turn Number: 4", screen);
+        Assert.Contains("[board] Circle to play", screen);
+        Assert.Contains("  O.--------------\n  XX..............", screen);
+        Assert.Contains("Tile Coordinates: 1, 8", screen);
+        Assert.Contains("Counter Name: Name: Cross", screen);
+        Assert.Contains("Counter Owner: Owner: Cross", screen);
+    }
+
+    [Theory]
+    [InlineData(new[] { 112, 96, 113, 97, 114, 98, 115 })]                        // along a row
+    [InlineData(new[] { 112, 120, 96, 121, 80, 104, 64 })]                        // up a column
+    [InlineData(new[] { 112, 113, 97, 114, 115, 98, 82, 99, 127, 83, 67 })]        // up and to the right
+    [InlineData(new[] { 115, 114, 98, 113, 112, 97, 81, 96, 127, 80, 64 })]        // up and to the left
+    public void FourInALineScoresItsLength(int[] moves)
+    {
+        string screen = Screen(Short(Tiles(moves)));
+        Assert.Contains("Cross Score: 4", screen);
+        Assert.Contains("Cross Score Streak: Score Streak: +1", screen);
+        Assert.Contains("Circle Score: 0", screen);
+    }
+
+    [Fact]
+    public void CuttingALineOfFourScoresABlock()
+    {
+        string screen = Screen(Short(Tiles(127, 113, 126, 114, 120, 116, 115)));
+        Assert.Contains("Cross Score: 1", screen);
+        Assert.Contains("Cross Block Streak: Block Streak: +1", screen);
+        Assert.Contains("Circle Score: 0", screen);
+    }
+
+    [Fact]
+    public void AStreakAddsToTheNextLineAndALineIsPaidOnce()
+    {
+        // Medium preset: 18 columns, 9 rows (bottom row 144–161), 8 to win.
+        string output = Play.Run(null, new[] { "click Play", "click Local Match", "click Play Local", "wait 2.5" }
+            .Concat(Tiles(144, 161, 145, 160, 146, 159, 147, 126, 148, 127, 149, 128, 150, 143, 151, 142, 152)).Append("wait 1.5").ToArray());
+        Assert.Contains("Cross Score: 4", After(output, "click Tile 148"));
+        string screen = Play.LastScreen(output);
+        Assert.Contains("Cross Score: 9", screen);
+        Assert.Contains("Cross Score Streak: Score Streak: +2", screen);
+        Assert.Contains("Outcome: Cross Wins!", screen);
+    }
+
+    [Fact]
+    public void ReachingTheScoreEndsTheMatchWithResultsAndTheMenuRestartsIt()
+    {
+        string output = Play.Run(null, Short(Tiles(112, 96, 113, 97, 114, 98, 115)
+            .Concat(new[] { "wait 1.5", "click Toggle Results", "click Toggle Results", "click Close Results" }).ToArray()));
+        string results = After(output, "wait 1.5");
+        Assert.Contains("Outcome: Cross Wins!", results);
+        Assert.Contains("[board] match over", results);
+        Assert.Contains("Turn Value: 7", results);
+        Assert.Contains("Score Cross: 4 *", results);
+        Assert.Contains("Score Circle: 0\n", results);
+        Assert.Contains("Longest Line Cross: 4 *", results);
+        Assert.DoesNotContain("Outcome:", After(output, "click Toggle Results"));
+        string restarted = Play.LastScreen(output);
+        Assert.Contains("Current Turn Number: 1", restarted);
+        Assert.Contains("Cross Score: 0", restarted);
+        Assert.Contains("  ................", restarted);
+        Assert.DoesNotContain("X", restarted.Substring(restarted.IndexOf("[board]", StringComparison.Ordinal)));
+    }
+
+    [Fact]
+    public void TheLastTurnWithoutAWinnerIsADraw()
+    {
+        // Rows of XXOO and OOXX: no line of four and no block in 40 turns.
+        int[] Cells(int row, bool crossFirst) =>
+            Enumerable.Range(0, 16).Where(c => (c / 2 % 2 == 0) == crossFirst).Select(c => row * 16 + c).ToArray();
+        var moves = new System.Collections.Generic.List<int>();
+        foreach ((int row, int pairs) in new[] { (7, 8), (6, 8), (5, 4) })
+        {
+            int[] cross = Cells(row, row % 2 == 1), circle = Cells(row, row % 2 == 0);
+            for (int i = 0; i < pairs; i++) { moves.Add(cross[i]); moves.Add(circle[i]); }
+        }
+        string screen = Screen(Short(Tiles(moves.ToArray()).Append("wait 1.5").ToArray()));
+        Assert.Contains("Outcome: Draw", screen);
+        Assert.Contains("Turn Value: 40", screen);
+    }
+
+    [Fact]
+    public void SidePanelActionsWaitForTheConfirmPrompt()
+    {
+        string output = Play.Run(null, Short(Tiles(112).Concat(new[]
+            { "click Restart", "click Cancel", "wait 0.3", "click Restart", "click Confirm", "wait 0.3", "click Main Menu", "click Confirm", "wait 2.5" }).ToArray()));
+        Assert.Contains("Confirm Question", After(output, "click Restart"));
+        Assert.Contains("  X...............", After(output, "wait 0.3"));
+        Assert.Contains("Current Turn Number: 1", After(output, "click Confirm"));
+        Assert.Contains("  ................", After(output, "click Confirm"));
+        Assert.Contains("== Main Menu ==", Play.LastScreen(output));
+    }
+
+    [Fact]
+    public void EscapeOpensAndClosesTheOptionsAndTheSidePanelQuits()
+    {
+        string output = Play.Run(null, Short("key Escape", "wait 0.1", "key Escape", "show", "click Quit", "click Confirm", "wait 0.5", "wait 0.2"));
+        Assert.Contains("[Confirmation Prompt] on", After(output, "wait 0.1"));
+        Assert.DoesNotContain("[Confirmation Prompt]", After(output, "show"));
+        Assert.Contains("Game closed.", output);
+        Assert.DoesNotContain("> wait 0.2", output);
+    }
+}
