@@ -20,7 +20,9 @@ public static class ScreenPrinter
             if (text.enabled && !string.IsNullOrEmpty(text.text))
                 screen.AppendLine($"  {text.name}: {text.text.Replace("\n", " / ")}{(text.color == Color.yellow ? " *" : "")}");
         var controls = Object.FindObjectsByType<Selectable>(FindObjectsSortMode.InstanceID).Where(s => s.enabled && !s.GetComponent<Tile>()).ToList();
-        string buttons = string.Join(", ", controls.OfType<Button>().Where(b => b.interactable).Select(b => b.name));
+        // A button showing the tick art (a switched-on mutator) is listed, marked [on], even when it can't be pressed.
+        static bool Ticked(Button b) => b.image?.sprite?.name == "Tick";
+        string buttons = string.Join(", ", controls.OfType<Button>().Where(b => b.interactable || Ticked(b)).Select(b => b.name + (Ticked(b) ? " [on]" : "")));
         if (buttons != "") screen.AppendLine("  [buttons] " + buttons);
         foreach (Selectable control in controls)
         {
@@ -43,6 +45,9 @@ public static class ScreenPrinter
             .Select(o => $"{o.name} at {o.transform.position.x:0} {o.transform.position.y:0}"));
         if (wheel != "") screen.AppendLine("  [wheel] " + wheel);
         GameManager gameManager = Object.FindFirstObjectByType<GameManager>();
+        SpriteRenderer outline = GameObject.FindGameObjectWithTag("SelectedTileOutline")?.GetComponent<SpriteRenderer>();
+        Tile outlined = gameManager?.Tiles?.FirstOrDefault(t => t && outline && (Vector2)t.transform.position == (Vector2)outline.transform.position);
+        if (outlined && outline.enabled) screen.AppendLine($"  [outline] on {outlined.name}, colour {outline.color.r:0.00} {outline.color.g:0.00} {outline.color.b:0.00}");
         if (gameManager && gameManager.Tiles != null) screen.Append(Board(gameManager));
         return screen.ToString().TrimEnd();
     }
