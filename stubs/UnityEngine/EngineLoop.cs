@@ -17,18 +17,15 @@ namespace UnityEngine
         private static float scale = 1f;
         public static float timeScale { get => scale; set => scale = Math.Max(0f, value); }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static float realtimeSinceStartup => (float)EngineLoop.Clock.Elapsed.TotalSeconds;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        internal const float maximumDeltaTime = 0.3333333f;
         public static int frameCount { get; internal set; }
     }
 
     public class YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public class WaitForSecondsRealtime : YieldInstruction { internal readonly float seconds; public WaitForSecondsRealtime(float time) { seconds = time; } }
 
@@ -108,7 +105,6 @@ namespace UnityEngine
         private static readonly FrameSynchronizationContext context = new FrameSynchronizationContext();
         private static readonly List<MonoBehaviour> scripts = new List<MonoBehaviour>();
         private static readonly List<Object> destroyQueue = new List<Object>();
-        private static readonly List<(float time, Action action)> delayed = new List<(float, Action)>();
         private static readonly List<Action> endOfFrame = new List<Action>();
         private static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
         private static double lastFrame = -1, fixedAccumulator;
@@ -169,8 +165,6 @@ namespace UnityEngine
             double real = lastFrame < 0 ? 0 : Math.Min(now - lastFrame, Time.maximumDeltaTime);
             lastFrame = now;
             Time.frameCount++;
-            Time.unscaledDeltaTime = (float)real;
-            Time.unscaledTime = (float)now;
             float scaled = (float)real * Time.timeScale;
             FrameStarting?.Invoke();
 
@@ -187,7 +181,6 @@ namespace UnityEngine
             Time.deltaTime = scaled;
             Time.time += scaled;
             context.Drain();
-            foreach (var d in delayed.Where(d => d.time <= Time.time).ToList()) { delayed.Remove(d); d.action(); }
             ForEachRunning(mb => { if (!mb.started) { mb.started = true; Lifecycle.Call(mb, "Start"); } });
             ForEachRunning(mb => { if (mb.started) Lifecycle.Call(mb, "Update"); });
             ForEachRunning(mb => { foreach (Coroutine c in mb.coroutines.ToList()) c.Resume(false); });
@@ -207,7 +200,6 @@ namespace UnityEngine
 
         internal static void Register(MonoBehaviour mb) { if (!scripts.Contains(mb)) scripts.Add(mb); }
         internal static void QueueDestroy(Object obj) { if (!obj.destroyQueued) { obj.destroyQueued = true; destroyQueue.Add(obj); } }
-        internal static void Delay(float seconds, Action action) => delayed.Add((Time.time + seconds, action));
         internal static void AtEndOfFrame(Action action) => endOfFrame.Add(action);
 
         private static void ProcessDestroyQueue()

@@ -23,8 +23,6 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine routine) { if (routine == null) return; routine.Stop(); }
         public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToList()) c.Stop(); }
-        public void Invoke(string methodName, float time) => EngineLoop.Delay(time, () => { if (this) Lifecycle.Call(this, methodName); });
-        public static void print(object message) => Debug.Log(message);
     }
 
     internal static class Lifecycle
@@ -160,7 +158,7 @@ namespace UnityEngine
         private static GameObject CopyTree(GameObject source, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
             bool rect = source.transform is RectTransform;
-            var go = new GameObject(source.name, rect ? new[] { typeof(RectTransform) } : Type.EmptyTypes) { tag = source.tag, layer = source.layer };
+            var go = new GameObject(source.name, rect ? new[] { typeof(RectTransform) } : Type.EmptyTypes) { tag = source.tag };
             if (!source.activeSelf) go.SetActive(false);
             map[source] = go;
             map[source.transform] = go.transform;

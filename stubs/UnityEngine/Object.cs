@@ -35,12 +35,10 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !Alive(this);
         public override int GetHashCode() => instanceId;
 
-        /// <summary>Destroys the object at the end of the frame (or after <paramref name="t"/> seconds).</summary>
-        public static void Destroy(Object obj, float t = 0f)
+        /// <summary>Destroys the object at the end of the frame.</summary>
+        public static void Destroy(Object obj)
         {
-            if (!Alive(obj)) return;
-            if (t > 0f) { EngineLoop.Delay(t, () => Destroy(obj)); return; }
-            EngineLoop.QueueDestroy(obj);
+            if (Alive(obj)) EngineLoop.QueueDestroy(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -52,14 +50,6 @@ namespace UnityEngine
             root.gameObject.MoveToScene(SceneManager.dontDestroyOnLoadScene);
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            GameObject source = original as GameObject ?? (original as Component).gameObject;
-            GameObject copy = Cloner.Clone(source, parent, null);
-            return original is GameObject ? copy as T : copy.GetComponent(original.GetType()) as T;
-        }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
@@ -102,7 +92,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
         public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
 
@@ -138,7 +127,6 @@ namespace UnityEngine
         private string objectTag = "Untagged";
 
         public Transform transform { get; private set; }
-        public int layer { get; set; }
         public string tag { get => objectTag; set => objectTag = value; }
         public bool activeSelf => isActive;
         public bool activeInHierarchy => isActive && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -196,11 +184,6 @@ namespace UnityEngine
             found.AddRange(GetComponents<T>());
             foreach (Transform child in transform.children) child.gameObject.CollectInChildren(found, includeInactive);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent) { T c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
-            return default;
-        }
 
         public bool CompareTag(string tag) => objectTag == tag;
 
@@ -221,7 +204,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindGameObjectWithTag(string tag) => SceneObjects().FirstOrDefault(g => g.objectTag == tag && g.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => SceneObjects().Where(g => g.objectTag == tag && g.activeInHierarchy).ToArray();
         public static GameObject Find(string name) => SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
     }
 
@@ -239,13 +221,9 @@ namespace UnityEngine
         }
         public Vector3 localScale { get; set; } = Vector3.one;
         public Quaternion rotation { get; set; } = Quaternion.identity;
-        public Quaternion localRotation { get => rotation; set => rotation = value; }
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public Transform root { get { Transform t = this; while (t.parent != null) t = t.parent; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-        public void SetAsLastSibling() { if (parentTransform == null) return; parentTransform.children.Remove(this); parentTransform.children.Add(this); }
         public Transform Find(string childName) => children.FirstOrDefault(c => c.gameObject.name == childName);
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
@@ -269,7 +247,5 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
     }
 }

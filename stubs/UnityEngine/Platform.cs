@@ -11,31 +11,27 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => EngineLoop.Log(message?.ToString());
-        public static void LogWarning(object message) => EngineLoop.Log("Warning: " + message);
         public static void LogError(object message) => EngineLoop.Log("Error: " + message);
         public static void LogException(Exception exception) => EngineLoop.Log("Exception: " + exception);
     }
 
     public static class Application
     {
-        public static bool isPlaying => true;
-        public static string version { get; set; } = "1.0";
         public static void Quit() => EngineLoop.QuitRequested = true;
     }
 
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, Return = 13 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     public static class Input
     {
         private static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        private static readonly bool[] buttonsDown = new bool[3], buttonsUp = new bool[3], buttonsHeld = new bool[3];
+        private static readonly bool[] buttonsDown = new bool[3], buttonsUp = new bool[3];
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetMouseButtonDown(int button) => buttonsDown[button];
         public static bool GetMouseButtonUp(int button) => buttonsUp[button];
-        public static bool GetMouseButton(int button) => buttonsHeld[button];
 
         /// <summary>Start program: the key is pressed in the next frame only.</summary>
         public static void PressKey(KeyCode key) => keysDown.Add(key);
@@ -43,7 +39,6 @@ namespace UnityEngine
         public static void SetMouseButton(int button, bool down)
         {
             if (down) buttonsDown[button] = true; else buttonsUp[button] = true;
-            buttonsHeld[button] = down;
         }
         /// <summary>Start program: clears the one-frame input after a frame has run.</summary>
         public static void EndFrame()
@@ -62,7 +57,6 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static bool fullScreen => fullScreenMode != FullScreenMode.Windowed;
     }
 
     public enum CursorMode { Auto, ForceSoftware }
@@ -116,10 +110,8 @@ namespace UnityEngine
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out string v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out string v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out string v) ? v : defaultValue;
         public static void SetInt(string key, int value) { Values[key] = value.ToString(CultureInfo.InvariantCulture); Save(); }
         public static void SetFloat(string key, float value) { Values[key] = value.ToString("R", CultureInfo.InvariantCulture); Save(); }
-        public static void SetString(string key, string value) { Values[key] = value; Save(); }
 
         public static void Save()
         {

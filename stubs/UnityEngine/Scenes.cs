@@ -13,8 +13,6 @@ namespace UnityEngine
     {
         private readonly TaskCompletionSource<bool> done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); done.TrySetResult(true); }
         public TaskAwaiter GetAwaiter() => ((Task)done.Task).GetAwaiter();
@@ -60,11 +58,9 @@ namespace UnityEngine.SceneManagement
         internal static readonly Scene dontDestroyOnLoadScene = new Scene(new SceneRecord { name = "DontDestroyOnLoad", buildIndex = -1, loaded = true, handle = -1 });
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         public static int sceneCount => loaded.Count;
         public static int loadedSceneCount => loaded.Count(s => s.loaded);
-        public static int sceneCountInBuildSettings => builders.Count;
 
         internal static void Register(string name, Action build) => builders.Add((name, build));
 
@@ -76,8 +72,6 @@ namespace UnityEngine.SceneManagement
             return true;
         }
         public static Scene GetSceneByName(string name) => new Scene(loaded.FirstOrDefault(s => s.name == name));
-        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(loaded.FirstOrDefault(s => s.buildIndex == buildIndex));
-        public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
 
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneBuildIndex, mode);
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneName, mode);
@@ -95,7 +89,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (!scene.IsValid() || !loaded.Contains(scene.record)) return null;
@@ -132,7 +125,6 @@ namespace UnityEngine.SceneManagement
             loaded.Remove(record);
             record.loaded = false;
             if (active == record) active = loaded.FirstOrDefault();
-            sceneUnloaded?.Invoke(scene);
         }
     }
 }
