@@ -44,6 +44,13 @@ public static class ScreenPrinter
         string wheel = string.Join(", ", Object.FindObjectsByType<SelectionWheelOption>(FindObjectsSortMode.InstanceID)
             .Select(o => $"{o.name} at {o.transform.position.x:0} {o.transform.position.y:0}"));
         if (wheel != "") screen.AppendLine("  [wheel] " + wheel);
+        // The sounds started since the last screen, and the short-lived effects on screen.
+        AudioSource[] sources = Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.InstanceID);
+        string heard = string.Join(", ", sources.SelectMany(s => s.played).Select(c => c.name));
+        foreach (AudioSource source in sources) source.played.Clear();
+        if (heard != "") screen.AppendLine("  [sounds] " + heard);
+        string effects = string.Join(", ", Object.FindObjectsByType<DestroyAfterSetTime>(FindObjectsSortMode.InstanceID).Select(e => e.name.Replace("(Clone)", "")));
+        if (effects != "") screen.AppendLine("  [effects] " + effects);
         GameManager gameManager = Object.FindFirstObjectByType<GameManager>();
         SpriteRenderer outline = GameObject.FindGameObjectWithTag("SelectedTileOutline")?.GetComponent<SpriteRenderer>();
         Tile outlined = gameManager?.Tiles?.FirstOrDefault(t => t && outline && (Vector2)t.transform.position == (Vector2)outline.transform.position);

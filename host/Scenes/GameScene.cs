@@ -38,7 +38,6 @@ public static class GameScene
         cursorIcon.gameObject.AddComponent<CursorScript>().Set("defaultCursor", Ui.Texture("Default Cursor")).Set("cursorHelperIcon", cursorIcon);
 
         new GameObject("Timeline") { tag = "Timeline" }.AddComponent<Timeline>();
-        new GameObject("Probe").AddComponent<DebugProbe>();
 
         // The side panel: turn, score to win, maximum turns, tile coordinates, the hovered counter's properties,
         // the players' scores and streaks, the mutators and the restart, main menu and quit buttons.
@@ -230,6 +229,7 @@ public static class GameScene
         go.AddComponent<SpriteRenderer>().sprite = Ui.Sprite(name);
         var body = go.AddComponent<Rigidbody2D>();
         body.bodyType = RigidbodyType2D.Kinematic;
+        body.mass = mass;
         go.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
         go.AddComponent<AudioSource>();
         go.AddComponent<NetworkObject>();
