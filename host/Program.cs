@@ -9,14 +9,8 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        if (int.TryParse(Environment.GetEnvironmentVariable("KINECTRIS_SEED"), out int seed)) UnityEngine.Random.InitState(seed);
         EngineLoop.Logged += message => Console.Error.WriteLine(message);
-        EngineLoop.RegisterScene("Bootstrap", BootstrapScene.Build);
-        EngineLoop.RegisterScene("Main Menu", MainMenuScene.Build);
-        EngineLoop.RegisterScene("Kinectris", GameScene.Build);
-        EngineLoop.SetExecutionOrder(typeof(GameManager), -100);
-        EngineLoop.Start();
-        Commands.Run(1.5f);
+        StartGame();
         Console.WriteLine(ScreenPrinter.Print());
 
         var lines = new BlockingCollection<string>();
@@ -41,5 +35,17 @@ public static class Program
         }
         Console.WriteLine("Game closed.");
         return 0;
+    }
+
+    /// <summary>Registers the scenes, loads scene 0 on this thread and runs until the main menu is up.</summary>
+    public static void StartGame()
+    {
+        if (int.TryParse(Environment.GetEnvironmentVariable("KINECTRIS_SEED"), out int seed)) UnityEngine.Random.InitState(seed);
+        EngineLoop.RegisterScene("Bootstrap", BootstrapScene.Build);
+        EngineLoop.RegisterScene("Main Menu", MainMenuScene.Build);
+        EngineLoop.RegisterScene("Kinectris", GameScene.Build);
+        EngineLoop.SetExecutionOrder(typeof(GameManager), -100);
+        EngineLoop.Start();
+        Commands.Run(1.5f);
     }
 }

@@ -7,7 +7,10 @@ using System.Linq;
 public static class Play
 {
     /// <summary>Starts the game with its own saved options file, types the commands and returns all it printed.</summary>
-    public static string Run(string prefsFile, params string[] commands)
+    public static string Run(string prefsFile, params string[] commands) => Run(prefsFile, (null, null), commands);
+
+    /// <summary>The same, with one more environment setting for the game.</summary>
+    public static string Run(string prefsFile, (string name, string value) setting, params string[] commands)
     {
         string host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
         var start = new ProcessStartInfo("dotnet", $"\"{host}\"")
@@ -16,6 +19,7 @@ public static class Play
         };
         start.Environment["KINECTRIS_PLAYERPREFS"] = prefsFile ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs");
         start.Environment["KINECTRIS_SEED"] = "7";
+        if (setting.name != null) start.Environment[setting.name] = setting.value;
         using Process process = Process.Start(start);
         var errors = process.StandardError.ReadToEndAsync();
         var output = process.StandardOutput.ReadToEndAsync();

@@ -1,5 +1,6 @@
 // Scene 0: the persistent singletons (matchmaking, lobby, error message, network manager, loading screen, match
-// settings) and the SingletonManager that moves on to "Main Menu" once they exist.
+// settings) and the SingletonManager that moves on to "Main Menu" once they exist. The network scripts' objects carry a
+// NetworkObject, so the host owns them (MatchmakingSystem takes the owner's client id as the player's network id).
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using UnityEngine;
@@ -11,9 +12,9 @@ public static class BootstrapScene
     {
         new GameObject("Singleton Manager").AddComponent<SingletonManager>();
 
-        new GameObject("Matchmaking System").AddComponent<MatchmakingSystem>()
+        new GameObject("Matchmaking System", typeof(NetworkObject)).AddComponent<MatchmakingSystem>()
             .Set("mainMenuScene", "Main Menu").Set("gameplayScene", "Kinectris").Set("maximumLobbyPlayers", 2);
-        new GameObject("Game Lobby").AddComponent<GameLobby>();
+        new GameObject("Game Lobby", typeof(NetworkObject)).AddComponent<GameLobby>();
 
         var canvas = Ui.Node<Canvas>("Error Canvas");
         var errorMessage = canvas.gameObject.AddComponent<ErrorMessage>();
@@ -39,6 +40,6 @@ public static class BootstrapScene
         }
         loading.gameObject.AddComponent<LoadingScreen>().Set("loadingScreen", bars);
 
-        new GameObject("Match Settings").AddComponent<MatchSettings>();
+        new GameObject("Match Settings", typeof(NetworkObject)).AddComponent<MatchSettings>();
     }
 }

@@ -101,6 +101,7 @@ public static class GameScene
         {
             var go = new GameObject(name + " Player") { tag = name + " Player" };
             go.AddComponent<AudioSource>();
+            go.AddComponent<NetworkObject>();
             Ui.Text(name + " Score", panel.transform, "0", name + " Score");
             return go.AddComponent<Player>().Set("playerName", name).Set("index", index).Set("counter", counter).Set("sprite", Ui.Sprite(name))
                 .Set("cursorTexture", Ui.Texture(name + " Cursor")).Set("counterColour", colour)

@@ -1,8 +1,9 @@
 // Stand-in for Netcode for GameObjects' NetworkManager, NetworkClient, NetworkSpawnManager and NetworkSceneManager
 // (Unity.Netcode), within one process. A host is client 0 and owns the objects it spawns. A client started with
-// StartClient connects to the host in this process whose UnityTransport relay connection data matches the client's
-// host connection data (a test can add a second NetworkManager + UnityTransport as the other player); with no such
-// host the client keeps waiting, unconnected, as over a relay no host answers.
+// StartClient connects, on a later frame as over a network, to the host in this process whose UnityTransport relay
+// connection data matches the client's host connection data (a test can add a second NetworkManager + UnityTransport
+// as the other player); with no such host the client keeps waiting, unconnected, as over a relay no host answers.
+// A client dropped by its server is told so with the server's id (ServerClientId), as its transport names the peer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,9 +61,14 @@ namespace Unity.Netcode
         {
             if (IsListening) return false;
             Begin(false);
+            return true;
+        }
+
+        private void Update()
+        {
+            if (!IsListening || IsServer || server != null) return;
             UnityTransport transport = GetComponent<UnityTransport>();
             hosts.FirstOrDefault(h => transport != null && h.GetComponent<UnityTransport>() is UnityTransport t && t.Serves(transport))?.Accept(this);
-            return true;
         }
 
         public void Shutdown()
@@ -117,10 +123,9 @@ namespace Unity.Netcode
         /// <summary>A client whose server went away or disconnected it: it shuts down and is told so.</summary>
         private void Dropped()
         {
-            ulong id = LocalClientId;
             server = null;
             Shutdown();
-            OnClientDisconnectCallback?.Invoke(id);
+            OnClientDisconnectCallback?.Invoke(ServerClientId);
         }
 
         /// <summary>This manager and the clients connected to it in this process, which all see a scene event.</summary>

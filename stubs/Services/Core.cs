@@ -4,8 +4,11 @@
 // each profile keeps its own sign-in): after `await UnityServices.InitializeAsync()`,
 //   AuthenticationService.Instance.SwitchProfile("second"); await AuthenticationService.Instance.SignInAnonymouslyAsync();
 //   ... LobbyService / RelayService calls now act as that player ...; AuthenticationService.Instance.SwitchProfile("default");
+// With the environment variable KINECTRIS_OFFLINE=1 the services cannot be reached: every request (sign-in, lobby,
+// relay) fails as a web request to an unreachable server does.
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Unity.Services.Core;
 
@@ -33,7 +36,11 @@ namespace Unity.Services.Core
     {
         internal static Task<T> Run<T>(Func<T> work)
         {
-            try { return Task.FromResult(work()); }
+            try
+            {
+                if (Environment.GetEnvironmentVariable("KINECTRIS_OFFLINE") == "1") throw new HttpRequestException("The Unity services cannot be reached.");
+                return Task.FromResult(work());
+            }
             catch (Exception e) { return Task.FromException<T>(e); }
         }
         internal static Task Run(Action work) => Run(() => { work(); return true; });
