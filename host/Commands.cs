@@ -12,18 +12,6 @@ public static class Commands
     /// <summary>Pointer enter and exit wiring of the scenes' objects, as the engine's event triggers hold it.</summary>
     public static readonly Dictionary<GameObject, (Action enter, Action exit)> PointerHandlers = new Dictionary<GameObject, (Action, Action)>();
 
-    /// <summary>Runs frames in real time for the given seconds (at least one frame).</summary>
-    public static void Run(float seconds)
-    {
-        float end = Time.realtimeSinceStartup + seconds;
-        do
-        {
-            EngineLoop.RunFrame();
-            Input.EndFrame();
-            if (seconds > 0f) System.Threading.Thread.Sleep(10);
-        } while (!EngineLoop.QuitRequested && Time.realtimeSinceStartup < end);
-    }
-
     /// <summary>Carries out one command line; false when the player quits.</summary>
     public static bool Execute(string line)
     {
@@ -37,7 +25,7 @@ public static class Commands
             case "show": return true;
             case "wait":
                 if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds)) error = "wait takes a number of seconds";
-                else { Run(seconds); return true; }
+                else { EngineLoop.RunFor(seconds); return true; }
                 break;
             case "click": error = Click(rest); break;
             case "set":
@@ -60,7 +48,7 @@ public static class Commands
             default: error = "Unknown command: " + words[0] + " (commands: click, set, hover, unhover, key, mouse, rightdown, rightup, wait, show, quit)"; break;
         }
         if (error != null) Console.WriteLine(error);
-        else Run(0.25f);
+        else EngineLoop.RunFor(0.25f);
         return true;
     }
 

@@ -31,7 +31,7 @@ public static class Program
                 if (!EngineLoop.QuitRequested) Console.WriteLine(ScreenPrinter.Print());
             }
             else if (lines.IsCompleted) break;
-            else Commands.Run(0f);
+            else EngineLoop.RunFrame();
         }
         Console.WriteLine("Game closed.");
         return 0;
@@ -46,6 +46,6 @@ public static class Program
         EngineLoop.RegisterScene("Kinectris", GameScene.Build);
         EngineLoop.SetExecutionOrder(typeof(GameManager), -100);
         EngineLoop.Start();
-        Commands.Run(1.5f);
+        EngineLoop.RunFor(1.5f);
     }
 }

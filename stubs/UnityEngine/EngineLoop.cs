@@ -119,8 +119,6 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
         /// <summary>Called for each message the engine would log (Debug.Log and logged exceptions).</summary>
         public static event Action<string> Logged;
-        /// <summary>Called at the start of every frame, before the scripts run, e.g. to apply this frame's input.</summary>
-        public static event Action FrameStarting;
 
         internal static void Log(string message) { if (Logged != null) Logged(message); else Console.Error.WriteLine(message); }
 
@@ -146,18 +144,19 @@ namespace UnityEngine
             SceneManager.LoadNow(0, LoadSceneMode.Single);
         }
 
-        /// <summary>Runs frames in real time for the given number of seconds, or until Application.Quit.</summary>
+        /// <summary>Runs frames in real time for the given number of seconds (at least one frame), or until Application.Quit.</summary>
         public static void RunFor(float seconds)
         {
             double end = Clock.Elapsed.TotalSeconds + seconds;
             do
             {
                 RunFrame();
-                Thread.Sleep(10);
+                if (seconds > 0f) Thread.Sleep(10);
             } while (!QuitRequested && Clock.Elapsed.TotalSeconds < end);
         }
 
-        /// <summary>Runs one frame: fixed steps, continuations, Start, Update, coroutines, LateUpdate, then destroys and scene loads.</summary>
+        /// <summary>Runs one frame: fixed steps, continuations, Start, Update, coroutines, LateUpdate, then destroys, scene
+        /// loads and the end of this frame's input.</summary>
         public static void RunFrame()
         {
             if (SynchronizationContext.Current != context) SynchronizationContext.SetSynchronizationContext(context);
@@ -166,7 +165,6 @@ namespace UnityEngine
             lastFrame = now;
             Time.frameCount++;
             float scaled = (float)real * Time.timeScale;
-            FrameStarting?.Invoke();
 
             fixedAccumulator += scaled;
             while (fixedAccumulator >= Time.fixedDeltaTime)
@@ -190,6 +188,7 @@ namespace UnityEngine
             foreach (Action action in endOfFrame.ToList()) { endOfFrame.Remove(action); action(); }
             ProcessDestroyQueue();
             scripts.RemoveAll(mb => mb.isDestroyed);
+            Input.EndFrame();
         }
 
         private static void ForEachRunning(Action<MonoBehaviour> action)

@@ -223,7 +223,6 @@ namespace UnityEngine
         public Quaternion rotation { get; set; } = Quaternion.identity;
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public Transform Find(string childName) => children.FirstOrDefault(c => c.gameObject.name == childName);
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 

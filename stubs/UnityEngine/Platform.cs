@@ -40,8 +40,8 @@ namespace UnityEngine
         {
             if (down) buttonsDown[button] = true; else buttonsUp[button] = true;
         }
-        /// <summary>Start program: clears the one-frame input after a frame has run.</summary>
-        public static void EndFrame()
+        /// <summary>Clears the one-frame input after a frame has run.</summary>
+        internal static void EndFrame()
         {
             keysDown.Clear();
             Array.Clear(buttonsDown);
