@@ -297,6 +297,9 @@ public class TwoPlayerOnlineTests : IClassFixture<EngineFixture>
         var mutators = new MutatorSettings.SettingsData[5];
         foreach (var m in UnityEngine.Object.FindObjectsByType<MutatorSettings>(FindObjectsSortMode.None)) mutators[(int)m.Settings.mutatorType] = m.Settings;
         settings[2].value = 4;
+        // A floating-blocks share above this game's slider (0–40) is clamped when the mutator loads it.
+        mutators[0].mutatorSettings = new[] { new Setting.SettingData(Setting.SettingNames.FloatingBlocks, Setting.SettingTypes.Toggle, 1, 1),
+            new Setting.SettingData(Setting.SettingNames.FloatingBlocks, Setting.SettingTypes.Slider, 90, 90) };
         OtherPlayer.Rpc(MatchSettings.Singleton, "UpdateGameSettingsJoiningClientRpc", (object)settings);
         OtherPlayer.Rpc(MatchSettings.Singleton, "UpdateMutatorSettingsJoiningClientRpc", (object)mutators);
         OtherPlayer.Rpc(GameLobby.Singleton, "ReadyUpClientRpc", 0, true);
@@ -309,7 +312,10 @@ public class TwoPlayerOnlineTests : IClassFixture<EngineFixture>
         Do("wait 3");
         GameManager game = UnityEngine.Object.FindFirstObjectByType<GameManager>();
         Assert.Equal("Circle", game.ChosenPlayer.Name);
-        Assert.Contains("Score To Win: Score to win: 4", Do());
+        string match = Do();
+        Assert.Contains("Score To Win: Score to win: 4", match);
+        Assert.Contains("Floating Blocks Toggle [on]", match);
+        Assert.Contains("[Floating Blocks Percentage] 40", match);
         OtherPlayer.Rpc(game, "EndTurnClientRpc");
         Assert.Contains("[board] Circle to play", Do("wait 1"));
         game.Cross.ScoreStreak.Value = 1; // the host's network variable arriving
