@@ -37,10 +37,17 @@ public static class Program
         return 0;
     }
 
-    /// <summary>Registers the scenes, loads scene 0 on this thread and runs until the main menu is up.</summary>
-    public static void StartGame()
+    /// <summary>Seeds the random numbers from KINECTRIS_SEED, when it is set.</summary>
+    public static void Seed()
     {
         if (int.TryParse(Environment.GetEnvironmentVariable("KINECTRIS_SEED"), out int seed)) UnityEngine.Random.InitState(seed);
+    }
+
+    /// <summary>Registers the scenes, loads scene 0 on this thread and runs 1.5 seconds of frames, in which the main
+    /// menu comes up.</summary>
+    public static void StartGame()
+    {
+        Seed();
         EngineLoop.RegisterScene("Bootstrap", BootstrapScene.Build);
         EngineLoop.RegisterScene("Main Menu", MainMenuScene.Build);
         EngineLoop.RegisterScene("Kinectris", GameScene.Build);

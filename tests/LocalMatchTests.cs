@@ -14,14 +14,6 @@ public class LocalMatchTests
 
     private static string Screen(params string[] commands) => Play.LastScreen(Play.Run(null, commands));
 
-    /// <summary>The screen printed right after the given command.</summary>
-    private static string After(string output, string command)
-    {
-        int start = output.IndexOf("\n> " + command + "\n", StringComparison.Ordinal);
-        int end = output.IndexOf("\n> ", start + 3, StringComparison.Ordinal);
-        return output.Substring(start, (end < 0 ? output.Length : end) - start);
-    }
-
     [Fact]
     public void StartLoadsTheMainMenuWithFallingCounters()
     {
@@ -34,8 +26,8 @@ public class LocalMatchTests
     public void QuitAsksFirstAndPlayOpensThePlayMenu()
     {
         string output = Play.Run(null, "click Quit", "click Cancel", "wait 0.3", "click Play", "click Quit", "click Confirm", "wait 0.5", "show");
-        Assert.Contains("Confirm Question: Are you sure?", After(output, "click Quit"));
-        Assert.Contains("Local Match", After(output, "click Play"));
+        Assert.Contains("Confirm Question: Are you sure?", Play.After(output, "click Quit"));
+        Assert.Contains("Local Match", Play.After(output, "click Play"));
         Assert.Contains("Game closed.", output);
         Assert.DoesNotContain("> show", output);
     }
@@ -44,7 +36,7 @@ public class LocalMatchTests
     public void PlayLocalCoversTheScreenThenOpensTheGrid()
     {
         string output = Play.Run(null, "click Play", "click Local Match", "set Match Preset Short", "click Play Local", "wait 2.5");
-        Assert.Contains("[loading screen]", After(output, "click Play Local"));
+        Assert.Contains("[loading screen]", Play.After(output, "click Play Local"));
         string screen = Play.LastScreen(output);
         Assert.Contains("== Kinectris ==", screen);
         Assert.DoesNotContain("[loading screen]", screen);
@@ -55,7 +47,7 @@ public class LocalMatchTests
     public void CountersGoOnTheBottomRowOrOnACounterAndTurnsAlternate()
     {
         string output = Play.Run(null, Short(Tiles(112, 50, 96, 113).Append("hover Tile 112").ToArray()));
-        Assert.Contains("Current Turn Number: 2", After(output, "click Tile 50"));
+        Assert.Contains("Current Turn Number: 2", Play.After(output, "click Tile 50"));
         string screen = Play.LastScreen(output);
         Assert.Contains("Current Turn Number: 4", screen);
         Assert.Contains("[board] Circle to play", screen);
@@ -93,7 +85,7 @@ public class LocalMatchTests
         // Medium preset: 18 columns, 9 rows (bottom row 144–161), 8 to win.
         string output = Play.Run(null, new[] { "click Play", "click Local Match", "click Play Local", "wait 2.5" }
             .Concat(Tiles(144, 161, 145, 160, 146, 159, 147, 126, 148, 127, 149, 128, 150, 143, 151, 142, 152)).Append("wait 1.5").ToArray());
-        Assert.Contains("Cross Score: 4", After(output, "click Tile 148"));
+        Assert.Contains("Cross Score: 4", Play.After(output, "click Tile 148"));
         string screen = Play.LastScreen(output);
         Assert.Contains("Cross Score: 9", screen);
         Assert.Contains("Cross Score Streak: Score Streak: +2", screen);
@@ -105,14 +97,14 @@ public class LocalMatchTests
     {
         string output = Play.Run(null, Short(Tiles(112, 96, 113, 97, 114, 98, 115)
             .Concat(new[] { "wait 1.5", "click Toggle Results", "click Toggle Results", "click Close Results" }).ToArray()));
-        string results = After(output, "wait 1.5");
+        string results = Play.After(output, "wait 1.5");
         Assert.Contains("Outcome: Cross Wins!", results);
         Assert.Contains("[board] match over", results);
         Assert.Contains("Turn Value: 7", results);
         Assert.Contains("Score Cross: 4 *", results);
         Assert.Contains("Score Circle: 0\n", results);
         Assert.Contains("Longest Line Cross: 4 *", results);
-        Assert.DoesNotContain("Outcome:", After(output, "click Toggle Results"));
+        Assert.DoesNotContain("Outcome:", Play.After(output, "click Toggle Results"));
         string restarted = Play.LastScreen(output);
         Assert.Contains("Current Turn Number: 1", restarted);
         Assert.Contains("Cross Score: 0", restarted);
@@ -142,10 +134,10 @@ public class LocalMatchTests
     {
         string output = Play.Run(null, Short(Tiles(112).Concat(new[]
             { "click Restart", "click Cancel", "wait 0.3", "click Restart", "click Confirm", "wait 0.3", "click Main Menu", "click Confirm", "wait 2.5" }).ToArray()));
-        Assert.Contains("Confirm Question", After(output, "click Restart"));
-        Assert.Contains("  X...............", After(output, "wait 0.3"));
-        Assert.Contains("Current Turn Number: 1", After(output, "click Confirm"));
-        Assert.Contains("  ................", After(output, "click Confirm"));
+        Assert.Contains("Confirm Question", Play.After(output, "click Restart"));
+        Assert.Contains("  X...............", Play.After(output, "wait 0.3"));
+        Assert.Contains("Current Turn Number: 1", Play.After(output, "click Confirm"));
+        Assert.Contains("  ................", Play.After(output, "click Confirm"));
         Assert.Contains("== Main Menu ==", Play.LastScreen(output));
     }
 
@@ -153,8 +145,8 @@ public class LocalMatchTests
     public void EscapeOpensAndClosesTheOptionsAndTheSidePanelQuits()
     {
         string output = Play.Run(null, Short("key Escape", "wait 0.1", "key Escape", "show", "click Quit", "click Confirm", "wait 0.5", "wait 0.2"));
-        Assert.Contains("[Confirmation Prompt] on", After(output, "wait 0.1"));
-        Assert.DoesNotContain("[Confirmation Prompt]", After(output, "show"));
+        Assert.Contains("[Confirmation Prompt] on", Play.After(output, "wait 0.1"));
+        Assert.DoesNotContain("[Confirmation Prompt]", Play.After(output, "show"));
         Assert.Contains("Game closed.", output);
         Assert.DoesNotContain("> wait 0.2", output);
     }

@@ -10,19 +10,6 @@ public class MutatorTests
         Play.Run(null, new[] { "click Play", "click Local Match", "set Mutator Preset " + preset }.Concat(settings)
             .Concat(new[] { "click Play Local", "wait 2.5" }).Concat(then).ToArray());
 
-    /// <summary>The screen printed right after the n-th (from 1) occurrence of the command.</summary>
-    private static string After(string output, string command, int n = 1)
-    {
-        int start = -1;
-        for (int i = 0; i < n; i++) start = output.IndexOf("\n> " + command + "\n", start + 1, StringComparison.Ordinal);
-        int end = output.IndexOf("\n> ", start + 3, StringComparison.Ordinal);
-        return output.Substring(start, (end < 0 ? output.Length : end) - start);
-    }
-
-    /// <summary>The board's rows, top first.</summary>
-    private static string[] Rows(string screen) =>
-        screen.Substring(screen.IndexOf("[board]", StringComparison.Ordinal)).Split('\n').Skip(1).Select(r => r.Trim()).Where(r => r != "").ToArray();
-
     private static string[] Wheel(string option) =>
         new[] { "mouse 960 540", "rightdown", option switch { "Bridge Gap" => "mouse 960 620", "Bomb" => "mouse 880 490", _ => "mouse 1040 490" }, "rightup" };
 
@@ -33,7 +20,7 @@ public class MutatorTests
         string screen = Play.LastScreen(output);
         Assert.Contains("[buttons] Restart, Main Menu, Quit, Toggle Results, Floating Blocks Toggle [on]", screen);
         Assert.Contains("Floating Blocks Percentage Value: 20%", screen);
-        Assert.Equal(162 * 20 / 100, string.Concat(Rows(screen)).Count(c => c == '#'));
+        Assert.Equal(162 * 20 / 100, string.Concat(Play.Rows(screen)).Count(c => c == '#'));
     }
 
     [Fact]
@@ -42,15 +29,15 @@ public class MutatorTests
         // Rocky start: 12% blocks under strong gravity. Cross squashes the blocks at 145 and (twice) 148 to finish 145–148.
         string output = Match("RockyStart", new string[0], "wait 1.5", "click Tile 146", "click Tile 153", "click Tile 147", "click Tile 157",
             "click Tile 127", "wait 2.5", "click Tile 135", "click Tile 112", "wait 2.5");
-        string[] start = Rows(After(output, "wait 1.5"));
+        string[] start = Play.Rows(Play.After(output, "wait 1.5"));
         Assert.Equal(19, string.Concat(start).Count(c => c == '#'));
         Assert.All(Enumerable.Range(0, 8 * 18).Where(i => start[i / 18][i % 18] == '#'), i => Assert.Equal('#', start[i / 18 + 1][i % 18]));
-        Assert.Equal("##XX#####O###O####", Rows(After(output, "click Tile 157"))[8]);
-        string squash = After(output, "click Tile 127");
+        Assert.Equal("##XX#####O###O####", Play.Rows(Play.After(output, "click Tile 157"))[8]);
+        string squash = Play.After(output, "click Tile 127");
         Assert.Contains("[sounds] Squash", squash);
         Assert.Contains("[effects] Squash Effect", squash);
         string screen = Play.LastScreen(output);
-        Assert.Equal("#XXXX####O###O####", Rows(screen)[8]);
+        Assert.Equal("#XXXX####O###O####", Play.Rows(screen)[8]);
         Assert.Contains("Cross Score: 4", screen);
     }
 
@@ -58,8 +45,8 @@ public class MutatorTests
     public void WithoutGravityAPowerUpSpawnsAfterEachTurnAndSlidesDownATileAtEachTurnEnd()
     {
         string output = Match("Obstacles", new[] { "set Bridge Gap Spawn Chance 100" }, "click Tile 144", "wait 1", "click Tile 145", "wait 1");
-        Assert.Equal('G', Rows(After(output, "wait 1"))[7][12]);
-        string[] rows = Rows(Play.LastScreen(output));
+        Assert.Equal('G', Play.Rows(Play.After(output, "wait 1"))[7][12]);
+        string[] rows = Play.Rows(Play.LastScreen(output));
         Assert.Equal("XO.....G..#.G.....", rows[8]);
         Assert.Equal('-', rows[7][12]);
     }
@@ -70,20 +57,20 @@ public class MutatorTests
         // Weak gravity: the bridge gaps fall; Circle collects one at 126 and a second at 108, then bridges 147.
         string output = Match("All", new[] { "set Bridge Gap Spawn Chance 100" }, new[] { 144, 145, 146, 126, 148, 108, 150 }
             .SelectMany(t => new[] { "click Tile " + t, "wait 2" }).Concat(Wheel("Bridge Gap")).Concat(new[] { "click Tile 147", "hover Tile 147" }).ToArray());
-        Assert.Contains("[icons] Circle Bridge Gap Icon", After(output, "click Tile 126"));
-        Assert.Contains("  O#----", After(output, "click Tile 108"));
-        string wheel = After(output, "rightdown");
+        Assert.Contains("[icons] Circle Bridge Gap Icon", Play.After(output, "click Tile 126"));
+        Assert.Contains("  O#----", Play.After(output, "click Tile 108"));
+        string wheel = Play.After(output, "rightdown");
         Assert.Contains("Fling Toggle [on], Bridge Gap Option\n", wheel);
         Assert.Contains("[wheel] Bridge Gap Option at 960 620, Bomb Option at 880 490, Fling Option at 1040 490", wheel);
-        string selected = After(output, "rightup");
+        string selected = Play.After(output, "rightup");
         Assert.Contains("[icons] pointer shows Bridge Gap Icon, Circle Bridge Gap Icon", selected);
         // Only tiles with a counter (not a power-up) or the edge on both sides are lit: 7 between two blocks, 147 and 149.
-        string[] rows = Rows(selected);
+        string[] rows = Play.Rows(selected);
         Assert.Equal(new[] { 7, 147, 149 }, Enumerable.Range(0, 162).Where(i => rows[i / 18][i % 18] == '.'));
-        string used = After(output, "click Tile 147");
+        string used = Play.After(output, "click Tile 147");
         Assert.Contains("[sounds] Bridge Gap Sound\n  [effects] Bridge Gap Effect", used);
         Assert.DoesNotContain("[icons]", used); // the second bridge gap only took the first one's place: one use spends it
-        Assert.StartsWith("XOXOX", Rows(used)[8]);
+        Assert.StartsWith("XOXOX", Play.Rows(used)[8]);
         Assert.Contains("Counter Tethered: Tethered: True", Play.LastScreen(output));
     }
 
@@ -94,19 +81,19 @@ public class MutatorTests
         string output = Match("All", new[] { "set Bridge Gap Spawn Chance 0" }, new[] { 144, 145, 146, 147, 148, 149, 130, 157 }
             .SelectMany(t => new[] { "click Tile " + t, "wait 1.5" }).Concat(Wheel("Bomb")).Concat(new[] { "click Tile 148", "wait 2" })
             .Concat(Wheel("Fling")).Concat(new[] { "click Tile 154", "mouse 1410 180", "click Tile 157", "wait 3" }).ToArray());
-        Assert.Contains("[icons] Cross Bomb Icon, Circle Fling Icon", After(output, "click Tile 157"));
-        string bombed = After(output, "click Tile 148", 2);
+        Assert.Contains("[icons] Cross Bomb Icon, Circle Fling Icon", Play.After(output, "click Tile 157"));
+        string bombed = Play.After(output, "click Tile 148", 2);
         Assert.Contains("[icons] Circle Fling Icon\n  [sounds] Bomb Sound\n  [effects] Bomb Effect", bombed);
-        string[] rows = Rows(bombed);
+        string[] rows = Play.Rows(bombed);
         Assert.Equal("XOX---....#..O....", rows[8]);
         Assert.Equal('-', rows[7][4]);
         // Under weak gravity a (strong) block can't be flung; Circle's counter flies left from the pointer and lands on 155.
         Assert.Contains("Tile 154 can't be pressed now.", output);
-        string flung = After(output, "click Tile 157", 2);
+        string flung = Play.After(output, "click Tile 157", 2);
         Assert.Contains("[sounds] Fling Sound\n  [effects] Fling Effect", flung);
         Assert.DoesNotContain("[icons]", flung);
         string screen = Play.LastScreen(output);
-        Assert.Equal("XOX.......#O......", Rows(screen)[8]);
+        Assert.Equal("XOX.......#O......", Play.Rows(screen)[8]);
         Assert.Contains("Current Turn Number: 11", screen);
     }
 

@@ -37,4 +37,17 @@ public static class Play
         int last = stdout.LastIndexOf("\n> ", StringComparison.Ordinal);
         return last < 0 ? stdout : stdout.Substring(last);
     }
+
+    /// <summary>The screen printed right after the n-th (from 1) occurrence of the command.</summary>
+    public static string After(string output, string command, int n = 1)
+    {
+        int start = -1;
+        for (int i = 0; i < n; i++) start = output.IndexOf("\n> " + command + "\n", start + 1, StringComparison.Ordinal);
+        int end = output.IndexOf("\n> ", start + 3, StringComparison.Ordinal);
+        return output.Substring(start, (end < 0 ? output.Length : end) - start);
+    }
+
+    /// <summary>The board's rows, top first.</summary>
+    public static string[] Rows(string screen) =>
+        screen.Substring(screen.IndexOf("[board]", StringComparison.Ordinal)).Split('\n').Skip(1).Select(r => r.Trim()).Where(r => r != "").ToArray();
 }

@@ -44,8 +44,8 @@ public class SettingsTests
         Assert.Contains("[Floating Blocks Percentage] 5", game);
         Assert.Contains("[Bridge Gap Spawn Chance] 8", game);
         Assert.Contains("[Gravity Strength] 1", game);
-        string[] rows = game.Substring(game.IndexOf("[board]", StringComparison.Ordinal)).Split('\n').Skip(1).ToArray();
+        string[] rows = Play.Rows(game);
         Assert.Equal(10, rows.Length);
-        Assert.All(rows, row => Assert.Equal(22, row.Length));
+        Assert.All(rows, row => Assert.Equal(20, row.Length));
     }
 }

@@ -18,7 +18,8 @@ public static class GameScene
     public static void Build()
     {
         // A set seed makes each match repeatable, whatever the menus drew before it.
-        if (int.TryParse(Environment.GetEnvironmentVariable("KINECTRIS_SEED"), out int seed)) UnityEngine.Random.InitState(seed);
+        Program.Seed();
+        Commands.PointerHandlers.Clear();
         var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         camera.orthographicSize = 6f;
         camera.transform.position = new Vector3(0, 0, -10);

@@ -1,9 +1,7 @@
 // Stand-in for Netcode for GameObjects' serialisation types (Unity.Netcode): FastBufferWriter/Reader, BufferSerializer,
 // IReaderWriter, INetworkSerializable, UserNetworkVariableSerialization; and Unity.Collections' Allocator. In one
-// process nothing crosses a wire, so these only hold what is written until it is read back.
+// process nothing crosses a wire, so a reader never holds anything.
 using System;
-using System.Collections.Generic;
-using Unity.Collections;
 
 namespace Unity.Collections
 {
@@ -12,22 +10,11 @@ namespace Unity.Collections
 
 namespace Unity.Netcode
 {
-    public class FastBufferWriter
-    {
-        internal readonly List<string> values = new List<string>();
-        public void WriteValueSafe(string s) => values.Add(s);
-    }
+    public class FastBufferWriter { }
 
     public class FastBufferReader
     {
-        private readonly List<string> values;
-        private int position;
-        public FastBufferReader(FastBufferWriter writer, Allocator allocator) { values = new List<string>(writer.values); }
-        public void ReadValueSafe(out string s)
-        {
-            if (position >= values.Count) throw new OverflowException("Reading past the end of the buffer.");
-            s = values[position++];
-        }
+        public void ReadValueSafe(out string s) => throw new OverflowException("Reading past the end of the buffer.");
     }
 
     public interface IReaderWriter

@@ -107,7 +107,6 @@ namespace UnityEngine
     {
         internal static readonly List<Collider2D> all = new List<Collider2D>();
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
 
         internal virtual Vector2 Size => Vector2.zero;
         internal bool Active => enabled && gameObject.IsLive && gameObject.activeInHierarchy;
@@ -117,9 +116,8 @@ namespace UnityEngine
         internal (Vector2, Vector2) Box(Vector2 at)
         {
             Vector3 s = transform.localScale;
-            Vector2 center = at + new Vector2(offset.x * s.x, offset.y * s.y);
             Vector2 half = new Vector2(Math.Abs(Size.x * s.x), Math.Abs(Size.y * s.y)) / 2f;
-            return (center - half, center + half);
+            return (at - half, at + half);
         }
 
         internal override void OnComponentAdded() => all.Add(this);
@@ -158,7 +156,7 @@ namespace UnityEngine
         internal const float Friction = 0.4f;
         private static HashSet<(Rigidbody2D body, Collider2D trigger)> touching = new HashSet<(Rigidbody2D, Collider2D)>();
 
-        public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);
+        internal static readonly Vector2 gravity = new Vector2(0, -9.81f);
 
         internal static bool Overlap(float a0, float a1, float b0, float b1) => a0 < b1 - Eps && a1 > b0 + Eps;
 

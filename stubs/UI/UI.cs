@@ -20,9 +20,8 @@ namespace UnityEngine.UI
 
     public class Selectable : Behaviour
     {
-        private Image targetImage;
         public bool interactable { get; set; } = true;
-        public Image image { get => targetImage ? targetImage : GetComponent<Image>(); set => targetImage = value; }
+        public Image image => GetComponent<Image>();
     }
 
     public class Button : Selectable
@@ -72,7 +71,6 @@ namespace UnityEngine.UI
     {
         public int left, right, top, bottom;
         public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
     }
 
     public class GridLayoutGroup : Behaviour

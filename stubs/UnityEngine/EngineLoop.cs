@@ -1,6 +1,6 @@
 // Stand-in for the engine's player loop: Time, coroutines and yield instructions, the synchronization context that
-// runs the scripts' await continuations on the frame loop, and EngineLoop, the one public way for the start program
-// and tests to register scenes, run frames in real time and stop when Application.Quit is called.
+// runs the scripts' await continuations on the frame loop, and EngineLoop, through which the start program and tests
+// register scenes and run frames (RunFor in real time), until Application.Quit is called.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -32,12 +32,12 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         private readonly MonoBehaviour owner;
-        private readonly Stack<IEnumerator> routines = new Stack<IEnumerator>();
+        private readonly IEnumerator routine;
         private Func<bool> waitingFor;
         private bool fixedStep;
         internal bool Done { get; private set; }
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; routines.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; }
 
         internal void Stop() { Done = true; owner.coroutines.Remove(this); }
 
@@ -52,29 +52,17 @@ namespace UnityEngine
         {
             waitingFor = null;
             fixedStep = false;
-            while (!Done)
+            if (!owner || !owner.gameObject.activeInHierarchy) { Stop(); return; }
+            bool moved;
+            try { moved = routine.MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); Stop(); return; }
+            if (!moved) { Stop(); return; }
+            switch (routine.Current)
             {
-                if (!owner || !owner.gameObject.activeInHierarchy) { Stop(); return; }
-                IEnumerator top = routines.Peek();
-                bool moved;
-                try { moved = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); Stop(); return; }
-                if (!moved)
-                {
-                    routines.Pop();
-                    if (routines.Count == 0) { Stop(); return; }
-                    continue;
-                }
-                switch (top.Current)
-                {
-                    case IEnumerator nested: routines.Push(nested); continue;
-                    case WaitForSeconds w: { float until = Time.time + w.seconds; waitingFor = () => Time.time >= until; return; }
-                    case WaitForSecondsRealtime w: { float until = Time.realtimeSinceStartup + w.seconds; waitingFor = () => Time.realtimeSinceStartup >= until; return; }
-                    case WaitForFixedUpdate _: fixedStep = true; return;
-                    case Coroutine other: waitingFor = () => other.Done; return;
-                    case AsyncOperation op: waitingFor = () => op.isDone; return;
-                    default: waitingFor = SkipThisFrame(); return;
-                }
+                case WaitForSeconds w: { float until = Time.time + w.seconds; waitingFor = () => Time.time >= until; return; }
+                case WaitForSecondsRealtime w: { float until = Time.realtimeSinceStartup + w.seconds; waitingFor = () => Time.realtimeSinceStartup >= until; return; }
+                case WaitForFixedUpdate _: fixedStep = true; return;
+                default: waitingFor = SkipThisFrame(); return;
             }
         }
 
@@ -211,13 +199,13 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>New objects go into <paramref name="scene"/> and wake only when the returned scope ends.</summary>
-        internal static IDisposable CreateObjectsIn(Scene scene, bool prefab)
+        /// <summary>New objects go into <paramref name="scene"/> (not a prefab) and wake only when the returned scope ends.</summary>
+        internal static IDisposable CreateObjectsIn(Scene scene)
         {
             Scene? previousScene = sceneOverride;
             bool previousPrefab = BuildingPrefab;
             sceneOverride = scene;
-            BuildingPrefab = prefab;
+            BuildingPrefab = false;
             deferWake++;
             return new Scope(() => { deferWake--; sceneOverride = previousScene; BuildingPrefab = previousPrefab; });
         }

@@ -46,11 +46,7 @@ namespace UnityEngine
         {
             MethodInfo method = Find(mb.GetType(), name);
             if (method == null) return;
-            try
-            {
-                object result = method.Invoke(mb, method.GetParameters().Length == 0 ? null : new[] { arg });
-                if (result is IEnumerator routine) mb.StartCoroutine(routine);
-            }
+            try { method.Invoke(mb, method.GetParameters().Length == 0 ? null : new[] { arg }); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
 
@@ -73,7 +69,7 @@ namespace UnityEngine
         internal static void SetEnabled(MonoBehaviour mb, bool value)
         {
             if (value) Wake(mb);
-            else if (mb.enabledCalled) { mb.enabledCalled = false; Call(mb, "OnDisable"); }
+            else Disable(mb, false);
         }
 
         /// <summary>Wakes every script below the object that is now active, ordered by the execution order.</summary>
@@ -87,11 +83,14 @@ namespace UnityEngine
 
         internal static void Deactivate(GameObject go)
         {
-            foreach (MonoBehaviour mb in Scripts(go, false))
-            {
-                mb.StopAllCoroutines();
-                if (mb.enabledCalled) { mb.enabledCalled = false; Call(mb, "OnDisable"); }
-            }
+            foreach (MonoBehaviour mb in Scripts(go, false)) Disable(mb, true);
+        }
+
+        /// <summary>OnDisable for a script that had OnEnable; an inactive or destroyed object also stops its coroutines.</summary>
+        private static void Disable(MonoBehaviour mb, bool stopCoroutines)
+        {
+            if (stopCoroutines) mb.StopAllCoroutines();
+            if (mb.enabledCalled) { mb.enabledCalled = false; Call(mb, "OnDisable"); }
         }
 
         internal static List<MonoBehaviour> Scripts(GameObject go, bool activeOnly)
@@ -113,11 +112,7 @@ namespace UnityEngine
             List<Component> components = obj is Component single
                 ? (single is Transform ? new List<Component>() : new List<Component> { single })
                 : gameObjects.SelectMany(g => g.components).ToList();
-            foreach (MonoBehaviour mb in components.OfType<MonoBehaviour>())
-            {
-                mb.StopAllCoroutines();
-                if (mb.enabledCalled) { mb.enabledCalled = false; Call(mb, "OnDisable"); }
-            }
+            foreach (MonoBehaviour mb in components.OfType<MonoBehaviour>()) Disable(mb, true);
             foreach (MonoBehaviour mb in components.OfType<MonoBehaviour>()) if (mb.awoken) Call(mb, "OnDestroy");
             foreach (Component c in components) { c.OnComponentDestroyed(); c.isDestroyed = true; }
             if (obj is Component component) { component.gameObject.components.Remove(component); return; }
@@ -142,7 +137,7 @@ namespace UnityEngine
             var map = new Dictionary<object, object>();
             var pairs = new List<(Component from, Component to)>();
             GameObject copy;
-            using (EngineLoop.CreateObjectsIn(parent != null ? parent.gameObject.scene : SceneManagement.SceneManager.GetActiveScene(), false))
+            using (EngineLoop.CreateObjectsIn(parent != null ? parent.gameObject.scene : SceneManagement.SceneManager.GetActiveScene()))
             {
                 copy = CopyTree(source, map, pairs);
                 copy.name = source.name + "(Clone)";
@@ -188,7 +183,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || f.Name.Contains("<gameObject>") || !Copied(f.FieldType)) continue;
+                    if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.Name.Contains("<gameObject>") || !Copied(f.FieldType)) continue;
                     // Engine components keep all their state; scripts keep their public and [SerializeField] fields.
                     if (t.Assembly == engineAssembly || f.IsPublic || f.IsDefined(typeof(SerializeField)))
                         f.SetValue(to, CopyValue(f.GetValue(from), map));
@@ -204,7 +199,7 @@ namespace UnityEngine
             if (type.IsArray) return Copied(type.GetElementType());
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Copied(type.GetGenericArguments()[0]);
             if (type.Namespace != null && type.Namespace.StartsWith("System")) return false;
-            return type.IsValueType || type.IsSerializable || type.IsInterface;
+            return type.IsValueType || (type.Attributes & TypeAttributes.Serializable) != 0 || type.IsInterface;
         }
 
         private static object CopyValue(object value, Dictionary<object, object> map)
@@ -228,7 +223,7 @@ namespace UnityEngine
                     }
             }
             Type type = value.GetType();
-            if (type.IsPrimitive || type.IsEnum || value is string || !type.IsSerializable || typeof(Delegate).IsAssignableFrom(type)) return value;
+            if (type.IsPrimitive || type.IsEnum || value is string || (type.Attributes & TypeAttributes.Serializable) == 0 || typeof(Delegate).IsAssignableFrom(type)) return value;
             object clone = Activator.CreateInstance(type, true);
             CopyFields(value, clone, map);
             return clone;

@@ -87,13 +87,10 @@ namespace UnityEngine
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
-        public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
 
         /// <summary>Called by the stand-in once the component is on its object, before Awake.</summary>
         internal virtual void OnComponentAdded() { }
@@ -137,7 +134,6 @@ namespace UnityEngine
         /// <summary>True for objects in a loaded scene, false for prefabs (kept out of every scene).</summary>
         internal bool IsLive => !isDestroyed && !Root.isPrefab;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -223,10 +219,8 @@ namespace UnityEngine
         public Quaternion rotation { get; set; } = Quaternion.identity;
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
         public int childCount => children.Count;
-        public Transform Find(string childName) => children.FirstOrDefault(c => c.gameObject.name == childName);
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent == parentTransform) return;

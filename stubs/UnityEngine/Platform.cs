@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static void Log(object message) => EngineLoop.Log(message?.ToString());
         public static void LogError(object message) => EngineLoop.Log("Error: " + message);
         public static void LogException(Exception exception) => EngineLoop.Log("Exception: " + exception);
     }
@@ -28,7 +27,7 @@ namespace UnityEngine
         private static readonly bool[] buttonsDown = new bool[3], buttonsUp = new bool[3];
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta { get; set; }
+        public static Vector2 mouseScrollDelta { get; private set; }
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetMouseButtonDown(int button) => buttonsDown[button];
         public static bool GetMouseButtonUp(int button) => buttonsUp[button];
@@ -63,8 +62,8 @@ namespace UnityEngine
 
     public static class Cursor
     {
-        public static Texture2D CurrentTexture { get; private set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => CurrentTexture = texture;
+        /// <summary>The pointer is not drawn here; the cursor's look has nothing to change.</summary>
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
     /// <summary>An orthographic camera: the screen's height spans twice orthographicSize world units.</summary>

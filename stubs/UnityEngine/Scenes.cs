@@ -112,7 +112,7 @@ namespace UnityEngine.SceneManagement
             loaded.Add(record);
             if (mode == LoadSceneMode.Single || active == null) active = record;
             var scene = new Scene(record);
-            using (EngineLoop.CreateObjectsIn(scene, false)) builders[buildIndex].build();
+            using (EngineLoop.CreateObjectsIn(scene)) builders[buildIndex].build();
             Lifecycle.WakeAll(scene.GetRootGameObjects().SelectMany(g => Lifecycle.Scripts(g, true)));
             record.loaded = true;
             sceneLoaded?.Invoke(scene, mode);
