@@ -12,6 +12,9 @@ public static class Commands
     /// <summary>Pointer enter and exit wiring of the scenes' objects, as the engine's event triggers hold it.</summary>
     public static readonly Dictionary<GameObject, (Action enter, Action exit)> PointerHandlers = new Dictionary<GameObject, (Action, Action)>();
 
+    /// <summary>What the pointer is on since the last hover.</summary>
+    private static GameObject pointedAt;
+
     /// <summary>Carries out one command line; false when the player quits.</summary>
     public static bool Execute(string line)
     {
@@ -103,6 +106,9 @@ public static class Commands
         GameObject target = Named(name).FirstOrDefault(g => PointerHandlers.ContainsKey(g));
         if (!target) return "Nothing to point at named: " + name;
         if (enter && Camera.main) Input.mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
+        // The pointer leaves what it was on before it enters the next thing.
+        if (enter && pointedAt && pointedAt != target && PointerHandlers.TryGetValue(pointedAt, out var left)) left.exit?.Invoke();
+        pointedAt = enter ? target : null;
         (Action onEnter, Action onExit) = PointerHandlers[target];
         (enter ? onEnter : onExit)?.Invoke();
         return null;

@@ -145,6 +145,8 @@ public class BombMutator : PowerUpMutator
                 continue;
 
             Destroy(tile.AssignedCounter.gameObject);
+            // Freed at once: Destroy waits for the end of the frame, and the tiles are refreshed before then.
+            tile.UnassignCounter(tile.AssignedCounter);
 		}
 	}
 

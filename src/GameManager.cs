@@ -730,20 +730,24 @@ public class GameManager : NetworkBehaviour
         var assignedCounter = Tiles[powerUpTileIndex].AssignedCounter;
         if (!assignedCounter) return;
 
+        // A collected power-up frees its tile at once: Destroy waits for the end of the frame, and the tiles are refreshed before then.
         if (assignedCounter.CompareTag("BridgeGap"))
         {
             whoseTurnIsIt.Collect(mutatorManager.BridgeGapPowerUp);
             Destroy(assignedCounter.gameObject);
+            Tiles[powerUpTileIndex].UnassignCounter(assignedCounter);
         }
         else if (assignedCounter.CompareTag("Bomb"))
         {
             whoseTurnIsIt.Collect(mutatorManager.BombPowerUp);
             Destroy(assignedCounter.gameObject);
+            Tiles[powerUpTileIndex].UnassignCounter(assignedCounter);
         }
         else if (assignedCounter.CompareTag("Fling"))
         {
             whoseTurnIsIt.Collect(mutatorManager.FlingPowerUp);
             Destroy(assignedCounter.gameObject);
+            Tiles[powerUpTileIndex].UnassignCounter(assignedCounter);
         }
     }
     // End of CollectPowerUp.

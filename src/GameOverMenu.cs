@@ -238,8 +238,8 @@ public class GameOverMenu : Menu
 
     public void DisplayMatchOutcome(string winner, Color visibleBackgroundColour)
     {
-        // Returning if this is already visible
-        if (!subMenu || menuIsVisible)
+        // Returning only without a submenu: the outcome is shown even if the menu is already visible
+        if (!subMenu)
         {
             return;
         }

@@ -41,9 +41,8 @@ public class PauseMenu : Menu
     /// </summary>
     public void TogglePause()
     {
-        // isPaused flips even if Open or Close does nothing, so it can get out of step with what
-        // is actually visible.
-        isPaused = !isPaused;
+        // Follows what is on screen, so closing the options another way keeps the next toggle in step.
+        isPaused = !(subMenu && subMenu.gameObject.activeInHierarchy);
 
         if (isPaused == true)
         {

@@ -333,6 +333,7 @@ public partial class Player : NetworkBehaviour {
         //If this player is a joining client, do NOT let the local reference of the score change
         //All changes must reflect on host system & later be replicated as needed - thus, the host statement below
         if (MatchmakingSystem.IsJoiningClient) { return; }
+        int scoreBefore = Score.Value;
 
         //Increment the score accordingly
         switch (scoringMoveType) {
@@ -367,8 +368,8 @@ public partial class Player : NetworkBehaviour {
             default: { LastScorer = this; Score.Value += pointsScored; break; }
         }
 
-        // Only the base points count toward the per-turn total, not the streak bonus.
-        pointsScoredThisTurn += pointsScored;
+        // The turn's total is what this scoring added to the score, streak bonus included.
+        pointsScoredThisTurn += Score.Value - scoreBefore;
         //Update data tracker
         if (pointsScoredThisTurn > MostPointsInATurn) { MostPointsInATurn = pointsScoredThisTurn; }
         RefreshScoreText();
@@ -518,6 +519,8 @@ public partial class Player : NetworkBehaviour {
     //Match events
     //Called when the game ends
     private void MatchEndedCallback() {
+        //The turn that ends the match counts its time too
+        ToggleTimer(false);
         //Calculate data tracker
         AverageTimePerTurn = TimePlaying / (gameManager.Turn * 0.5f);
     }

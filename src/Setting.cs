@@ -317,8 +317,8 @@ public class Setting : MonoBehaviour
             }
         }
 
-        // Dropdowns continue even when unsynced, in which case rawValue stays 0.
-        if (!settingsAreInSync && setting.type != SettingTypes.Dropdown) { return; }
+        // Unsynced settings keep what they show.
+        if (!settingsAreInSync) { return; }
 
         switch (setting.type)
         {

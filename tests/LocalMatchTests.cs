@@ -46,15 +46,19 @@ public class LocalMatchTests
     [Fact]
     public void CountersGoOnTheBottomRowOrOnACounterAndTurnsAlternate()
     {
-        string output = Play.Run(null, Short(Tiles(112, 50, 96, 113).Append("hover Tile 112").ToArray()));
+        string output = Play.Run(null, Short(Tiles(112, 50, 96, 113).Concat(new[] { "hover Tile 112", "hover Tile 96" }).ToArray()));
         Assert.Contains("Current Turn Number: 2", Play.After(output, "click Tile 50"));
+        string pointed = Play.After(output, "hover Tile 112");
+        Assert.Contains("Current Turn Number: 4", pointed);
+        Assert.Contains("[board] Circle to play", pointed);
+        Assert.Contains("  O.--------------\n  XX..............", pointed);
+        Assert.Contains("Tile Coordinates: 1, 8", pointed);
+        Assert.Contains("Counter Name: Name: Cross", pointed);
+        Assert.Contains("Counter Owner: Owner: Cross", pointed);
+        // Pointing at the next tile leaves the first: its counter's details give way.
         string screen = Play.LastScreen(output);
-        Assert.Contains("Current Turn Number: 4", screen);
-        Assert.Contains("[board] Circle to play", screen);
-        Assert.Contains("  O.--------------\n  XX..............", screen);
-        Assert.Contains("Tile Coordinates: 1, 8", screen);
-        Assert.Contains("Counter Name: Name: Cross", screen);
-        Assert.Contains("Counter Owner: Owner: Cross", screen);
+        Assert.Contains("Tile Coordinates: 1, 7", screen);
+        Assert.Contains("Counter Owner: Owner: Circle", screen);
     }
 
     [Theory]
@@ -90,13 +94,15 @@ public class LocalMatchTests
         Assert.Contains("Cross Score: 9", screen);
         Assert.Contains("Cross Score Streak: Score Streak: +2", screen);
         Assert.Contains("Outcome: Cross Wins!", screen);
+        Assert.Contains("Most Points In A Turn Cross: 5 *", screen); // the streak bonus counts in the turn's points
     }
 
     [Fact]
     public void ReachingTheScoreEndsTheMatchWithResultsAndTheMenuRestartsIt()
     {
-        string output = Play.Run(null, Short(Tiles(112, 96, 113, 97, 114, 98, 115)
-            .Concat(new[] { "wait 1.5", "click Toggle Results", "click Toggle Results", "click Close Results" }).ToArray()));
+        // The results are opened during play, and Cross takes 8 seconds over the winning move.
+        string output = Play.Run(null, Short(Tiles(112, 96, 113, 97, 114, 98).Concat(new[] { "click Toggle Results", "wait 8", "click Tile 115",
+            "wait 1.5", "click Toggle Results", "click Toggle Results", "click Close Results" }).ToArray()));
         string results = Play.After(output, "wait 1.5");
         Assert.Contains("Outcome: Cross Wins!", results);
         Assert.Contains("[board] match over", results);
@@ -104,7 +110,9 @@ public class LocalMatchTests
         Assert.Contains("Score Cross: 4 *", results);
         Assert.Contains("Score Circle: 0\n", results);
         Assert.Contains("Longest Line Cross: 4 *", results);
-        Assert.DoesNotContain("Outcome:", Play.After(output, "click Toggle Results"));
+        Assert.True(int.Parse(Regex.Match(results, @"Time Playing Cross: (\d+) S").Groups[1].Value) >= 8);
+        Assert.True(int.Parse(Regex.Match(results, @"Average Time Per Turn Cross: (\d+) S").Groups[1].Value) >= 2);
+        Assert.DoesNotContain("Outcome:", Play.After(output, "click Toggle Results", 2));
         string restarted = Play.LastScreen(output);
         Assert.Contains("Current Turn Number: 1", restarted);
         Assert.Contains("Cross Score: 0", restarted);
@@ -144,9 +152,11 @@ public class LocalMatchTests
     [Fact]
     public void EscapeOpensAndClosesTheOptionsAndTheSidePanelQuits()
     {
-        string output = Play.Run(null, Short("key Escape", "wait 0.1", "key Escape", "show", "click Quit", "click Confirm", "wait 0.5", "wait 0.2"));
+        string output = Play.Run(null, Short("key Escape", "wait 0.1", "key Escape", "show", "key Escape", "click Close Options", "key Escape",
+            "wait 0.3", "key Escape", "click Quit", "click Confirm", "wait 0.5", "wait 0.2"));
         Assert.Contains("[Confirmation Prompt] on", Play.After(output, "wait 0.1"));
         Assert.DoesNotContain("[Confirmation Prompt]", Play.After(output, "show"));
+        Assert.Contains("[Confirmation Prompt] on", Play.After(output, "wait 0.3")); // after Close Options one Escape opens them
         Assert.Contains("Game closed.", output);
         Assert.DoesNotContain("> wait 0.2", output);
     }

@@ -81,11 +81,14 @@ public class MutatorTests
         string output = Match("All", new[] { "set Bridge Gap Spawn Chance 0" }, new[] { 144, 145, 146, 147, 148, 149, 130, 157 }
             .SelectMany(t => new[] { "click Tile " + t, "wait 1.5" }).Concat(Wheel("Bomb")).Concat(new[] { "click Tile 148", "wait 2" })
             .Concat(Wheel("Fling")).Concat(new[] { "click Tile 154", "mouse 1410 180", "click Tile 157", "wait 3" }).ToArray());
-        Assert.Contains("[icons] Cross Bomb Icon, Circle Fling Icon", Play.After(output, "click Tile 157"));
+        string collected = Play.After(output, "click Tile 157");
+        Assert.Contains("[icons] Cross Bomb Icon, Circle Fling Icon", collected);
+        Assert.Equal('.', Play.Rows(collected)[7][13]); // Circle's counter took the collected fling's tile at once
         string bombed = Play.After(output, "click Tile 148", 2);
         Assert.Contains("[icons] Circle Fling Icon\n  [sounds] Bomb Sound\n  [effects] Bomb Effect", bombed);
         string[] rows = Play.Rows(bombed);
-        Assert.Equal("XOX---....#..O....", rows[8]);
+        // The cleared tiles follow the usual rule at once: the emptied bottom row is lit, the tile over 148 greyed.
+        Assert.Equal("XOX.......#..O....", rows[8]);
         Assert.Equal('-', rows[7][4]);
         // Under weak gravity a (strong) block can't be flung; Circle's counter flies left from the pointer and lands on 155.
         Assert.Contains("Tile 154 can't be pressed now.", output);

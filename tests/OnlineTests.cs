@@ -292,16 +292,18 @@ public class TwoPlayerOnlineTests : IClassFixture<EngineFixture>
 
         // The host's game shares the client's network id and its settings, then its ready state comes.
         OtherPlayer.Rpc(MatchmakingSystem.Singleton, "ShareNetworkIdNonHostClientRpc", 1ul);
-        // The host's copy sends its saved settings: its menu's, as this one's, with 4 points to win.
+        // The host's copy sends its saved settings: its menu's, as this one's, with the Long preset and 4 points to win.
         var settings = GameObject.FindGameObjectWithTag("Match Settings Menu").GetComponentsInChildren<Setting>(true).Select(s => s.Data).ToArray();
         var mutators = new MutatorSettings.SettingsData[5];
         foreach (var m in UnityEngine.Object.FindObjectsByType<MutatorSettings>(FindObjectsSortMode.None)) mutators[(int)m.Settings.mutatorType] = m.Settings;
+        settings[0].rawValue = 2;
         settings[2].value = 4;
         // A floating-blocks share above this game's slider (0–40) is clamped when the mutator loads it.
         mutators[0].mutatorSettings = new[] { new Setting.SettingData(Setting.SettingNames.FloatingBlocks, Setting.SettingTypes.Toggle, 1, 1),
             new Setting.SettingData(Setting.SettingNames.FloatingBlocks, Setting.SettingTypes.Slider, 90, 90) };
         OtherPlayer.Rpc(MatchSettings.Singleton, "UpdateGameSettingsJoiningClientRpc", (object)settings);
         OtherPlayer.Rpc(MatchSettings.Singleton, "UpdateMutatorSettingsJoiningClientRpc", (object)mutators);
+        Assert.Contains("[Match Preset] Long", Do());
         OtherPlayer.Rpc(GameLobby.Singleton, "ReadyUpClientRpc", 0, true);
         screen = Do("click Ready", "wait 1.5");
         Assert.Contains("[Player 1 Ready] on\n  [Player 2 Ready] on", screen);
