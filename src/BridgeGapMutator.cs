@@ -198,9 +198,10 @@ public class BridgeGapMutator : PowerUpMutator, Mutator.IMutatorSlider
             public SpringJoint2D springJoint;
             public float targetTetherLength;
             /// <summary>
-            /// Points from the connected counter towards the origin counter.
+            /// Points from the origin counter towards the connected counter; the origin counter's checks
+            /// use it as it is and the connected counter's checks flip it.
             /// </summary>
-            public Vector2 DirectionToOrigin { get => (originCounter.transform.position - connectedCounter.transform.position).normalized; private set { } }
+            public Vector2 DirectionToOrigin { get => (connectedCounter.transform.position - originCounter.transform.position).normalized; private set { } }
             public float DistanceToOrigin { get => Vector2.Distance(originCounter.transform.position, connectedCounter.transform.position); private set { } }
             public bool anchored;
             

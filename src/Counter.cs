@@ -201,6 +201,7 @@ public class Counter : NetworkBehaviour, ITether
     public override void OnDestroy()
     {
         base.OnDestroy();
+        if (gameManager) gameManager.EndTurnEvent.RemoveListener(MoveDown);
         IsMoving = false;
         // IsMoving is cleared first because this counter is still in allCounters at this point, so
         // the static flag would otherwise stay true because of a counter that is being destroyed.
@@ -448,13 +449,16 @@ public class Counter : NetworkBehaviour, ITether
                 EnableDynamicMovement();
                 trailRenderer.emitting = true;
                 break;
-            // EnableKinematicMovement clears IsMoving and sets the state to Stationary, so both
-            // are overwritten right after it. Keep this order, or a lerping counter reads as
-            // stopped.
+            // EnableKinematicMovement clears IsMoving and, on the host, sets the state to
+            // Stationary, so both are overwritten right after it. Keep this order, or a lerping
+            // counter reads as stopped.
             case MovementType.LerpingKinematic:
                 EnableKinematicMovement();
                 IsMoving = true;
-                movementState.Value = MovementType.LerpingKinematic;
+                if (MatchmakingSystem.IsJoiningClient == false)
+                {
+                    movementState.Value = MovementType.LerpingKinematic;
+                }
                 trailRenderer.emitting = true;
                 break;
             default:
@@ -501,7 +505,8 @@ public class Counter : NetworkBehaviour, ITether
             {
                 if (!MatchmakingSystem.IsJoiningClient)
                 {
-                    movementState.Value = MovementType.Stationary;
+                    ChangeMovementType(movementState.Value, MovementType.Stationary);
+                    AreAnyCountersMoving = !HaveAllCountersStoppedMoving();
                 }
                 break;
             }

@@ -37,6 +37,12 @@ public class CursorScript : NetworkBehaviour
 
     public override void OnDestroy()
     {
+        base.OnDestroy();
+        if (gameManager)
+        {
+            gameManager.EndTurnEvent.RemoveListener(UpdateCursor);
+            gameManager.GameResetEvent.RemoveListener(UpdateCursor);
+        }
         // Puts the default cursor back so the player's texture doesn't outlive this object.
         Cursor.SetCursor(defaultCursor, Vector2.zero, CursorMode.ForceSoftware);
     }

@@ -379,7 +379,7 @@ public class GameManager : NetworkBehaviour
             sidePanelRestartButton.SetActive(false);
         }
 
-        if (gameLobby.OnlineMatchCancelledDuringLoad)
+        if (gameLobby && gameLobby.OnlineMatchCancelledDuringLoad)
         {
             EndMatch();
         }

@@ -364,8 +364,14 @@ public partial class Player : NetworkBehaviour {
                 }
             //If the player completed a board, increment their score accordingly
             case 2: { Score.Value += pointsScored; break; }
-            //If the player arrived home, increment their score and count last scorer as this player
-            default: { LastScorer = this; Score.Value += pointsScored; break; }
+            //If the player arrived home, increment their score and count last scorer as this player, ending the previous holder's streak
+            default: {
+                    if (LastScorer && LastScorer != this) {
+                        LastScorer.ScoreStreak.Value = 0;
+                        LastScorer.scoreStreakText.text = scoreStreakLabel + LastScorer.ScoreStreak.Value;
+                    }
+                    LastScorer = this; Score.Value += pointsScored; break;
+                }
         }
 
         // The turn's total is what this scoring added to the score, streak bonus included.

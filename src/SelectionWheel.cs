@@ -153,9 +153,6 @@ public class SelectionWheel : NetworkBehaviour
 
     private void PowerUpStateChanged(int playerIndex, int powerUpIndex, bool collected)
     {
-        // Only carry out this function if the collector is this machine's player
-        if (MatchmakingSystem.IsOnline && playerIndex != gameManager.ChosenPlayer.Index) { return; }
-
         // Just incase this object handles the events of the cross player gameobject after that gameobject gets deleted
         // Search for this players gamemanager
         if (!gameManager)
@@ -164,6 +161,9 @@ public class SelectionWheel : NetworkBehaviour
 
             if (!gameManager) { return; }
         }
+
+        // Only carry out this function if the collector is this machine's player
+        if (MatchmakingSystem.IsOnline && playerIndex != gameManager.ChosenPlayer.Index) { return; }
 
         // An index of -1 means the whole set changed, so every icon is refreshed instead of one
         // slot.

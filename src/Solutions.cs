@@ -565,8 +565,8 @@ public class Solutions : NetworkBehaviour
         // blocked lines have >= 5 tiles within a blocking sequence.
         if (tileIndexes.Count < scoreThreshold
             || scoreType == ScoreTypes.BlockedLine
-            && tileIndexes.Count > scoreThreshold
-            && (tileIndexes.First() == tile.Index || tileIndexes.Last() == tile.Index))
+            && (tileIndexes.Count <= scoreThreshold
+            || tileIndexes.First() == tile.Index || tileIndexes.Last() == tile.Index))
             return false;
 
         // if a previous score has already been awarded from part of a line that this line has covered, continue to the next direction.
@@ -681,6 +681,16 @@ public class Solutions : NetworkBehaviour
         PowerUpMutator.PowerUpUsedEvent.AddListener(IncreaseDelay);
         // Each power-up use must be matched by a resolve event, or WaitForDelay keeps waiting.
         PowerUpMutator.PowerUpResolvedEvent.AddListener(DecreaseDelay);
+    }
+
+    /// <summary>
+    /// The power-up events are shared, so this instance leaves them when it is destroyed.
+    /// </summary>
+    public override void OnDestroy()
+    {
+        base.OnDestroy();
+        PowerUpMutator.PowerUpUsedEvent.RemoveListener(IncreaseDelay);
+        PowerUpMutator.PowerUpResolvedEvent.RemoveListener(DecreaseDelay);
     }
 
     /// <summary>

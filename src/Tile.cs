@@ -431,9 +431,8 @@ public partial class Tile : MonoBehaviour
         // we can ignore setting the value after locking in the variable. Means we don't have wasted CPU time every frame.
         if (SmallestDistanceToAdjacentTile == 0 && HorizontalDistance != 0 && VerticalDistance != 0 && DiagonalDistance != 0)
         {
-            // Set to the horizontal distance only, so this assumes tiles are spaced no further
-            // apart across than down.
-            SmallestDistanceToAdjacentTile = HorizontalDistance;
+            // The nearer of the horizontal and vertical neighbours.
+            SmallestDistanceToAdjacentTile = Mathf.Min(HorizontalDistance, VerticalDistance);
         }
 
         // we can ignore setting the value after locking in the variable. Means we don't have wasted CPU time every frame.

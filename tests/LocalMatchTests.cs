@@ -75,12 +75,15 @@ public class LocalMatchTests
     }
 
     [Fact]
-    public void CuttingALineOfFourScoresABlock()
+    public void CuttingALineOfFourScoresABlockButClosingTheEndOfThreeDoesNot()
     {
-        string screen = Screen(Short(Tiles(127, 113, 126, 114, 120, 116, 115)));
+        string screen = Screen(Short(Tiles(127, 113, 126, 114, 120, 116, 111, 117, 115)));
         Assert.Contains("Cross Score: 1", screen);
         Assert.Contains("Cross Block Streak: Block Streak: +1", screen);
         Assert.Contains("Circle Score: 0", screen);
+        screen = Screen(Short(Tiles(112, 96, 113, 97, 114, 115)));
+        Assert.Contains("Circle Score: 0", screen);
+        Assert.Contains("Circle Block Streak: Block Streak: +0", screen);
     }
 
     [Fact]
