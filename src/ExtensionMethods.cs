@@ -5,7 +5,8 @@ public static class ExtensionMethods
 {
     public static void WriteValueSafe(this FastBufferWriter writer, in MutatorSettings mutatorSettings)
     {
-        WriteValueSafe(writer, in mutatorSettings);
+        // Writes the one string that the read below skips.
+        writer.WriteValueSafe(mutatorSettings.name);
     }
     public static void ReadValueSafe(this FastBufferReader reader, out MutatorSettings mutatorSettings)
     {
@@ -21,12 +22,14 @@ public static class ExtensionMethods
             // The reader receives a fresh instance rather than whatever the ref held before.
             mutatorSettings = new MutatorSettings();
         }
-        SerializeValue(bufferSerializer, ref mutatorSettings);
+        // The same one string as the write and read above; a reader throws it away.
+        string name = bufferSerializer.IsReader ? "" : mutatorSettings.name;
+        bufferSerializer.SerializeValue(ref name);
     }
 
     public static void WriteValueSafe(this FastBufferWriter writer, in Setting mutatorSettings)
     {
-        WriteValueSafe(writer, in mutatorSettings);
+        writer.WriteValueSafe(mutatorSettings.name);
     }
     public static void ReadValueSafe(this FastBufferReader reader, out Setting mutatorSettings)
     {
@@ -40,6 +43,7 @@ public static class ExtensionMethods
         {
             mutatorSettings = new Setting();
         }
-        SerializeValue(bufferSerializer, ref mutatorSettings);
+        string name = bufferSerializer.IsReader ? "" : mutatorSettings.name;
+        bufferSerializer.SerializeValue(ref name);
     }
 }

@@ -452,7 +452,8 @@ public class GameLobby : NetworkBehaviour
         timeSinceLastPoll = 0;
         HostingInProgress = false;
         JoiningInProgress = false;
-        clientDisconnectedEvent?.Invoke(matchmakingSystem.PlayerNetworkId);
+        // A duplicate destroyed in Awake never found the matchmaking system.
+        clientDisconnectedEvent?.Invoke(matchmakingSystem ? matchmakingSystem.PlayerNetworkId : MatchmakingSystem.DefaultPlayerNetworkId);
         await Task.Delay(1000);
         SubscribeToNetworkEvents(false);
         isDisconnecting = false;

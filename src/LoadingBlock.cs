@@ -90,6 +90,9 @@ public class LoadingBlock : MonoBehaviour
 
     private void MoveLoadingBlock()
     {
+        // Looks the loading screen up again after another block's OnDestroy cleared it.
+        FindComponents();
+
         // Blocks only move while the loading screen component is enabled, and stop once they have
         // arrived so each block counts itself only once.
         if (!loadingScreen.IsActive || ReachedDestination)

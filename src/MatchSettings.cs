@@ -253,6 +253,15 @@ public class MatchSettings : NetworkBehaviour
     } // SubscribedToReceivedSettingschangedRPCEvent()
 
     /// <summary>
+    /// This function stops a callback from being invoked by the host client's settings RPC.
+    /// </summary>
+    /// <param name="callback"> The event/lambda function to remove. </param>
+    public static void UnsubscribeFromReceivedSettingsChangedRPCEvent(UnityAction callback)
+    {
+        receivedSettingsChangedRPCEvent.RemoveListener(callback);
+    } // UnsubscribeFromReceivedSettingsChangedRPCEvent()
+
+    /// <summary>
     /// Removes each handler before adding it, so that calling this again from ToggleMenu does not
     /// register duplicate handlers.
     /// </summary>
@@ -282,8 +291,9 @@ public class MatchSettings : NetworkBehaviour
             gameLobby.SubscribeToPlayerReadyEvent(SaveAllSettings);
             gameLobby.SubscribeToPlayerReadyEvent(ToggleInteractabilityOfAllSettings);
 
-            // Adds to the callback without removing it first, so every call while online registers
-            // ClientConnected one more time.
+            // Removed before it is added, so ClientConnected is registered once however often
+            // this runs.
+            NetworkManager.OnClientConnectedCallback -= ClientConnected;
             NetworkManager.OnClientConnectedCallback += ClientConnected;
         }
     } // SubscribeToEvents() 

@@ -267,7 +267,8 @@ public class MatchmakingSystem : NetworkBehaviour
     public override void OnDestroy()
     {
         base.OnDestroy();
-        DisconnectClient(PlayerNetworkId);
+        // A duplicate destroyed in Awake never set DisconnectClient.
+        DisconnectClient?.Invoke(PlayerNetworkId);
     }
     /// <summary>
     /// Allows other scripts to call a method when the player has pressed the play (start match) button.
@@ -341,23 +342,23 @@ public class MatchmakingSystem : NetworkBehaviour
         // own services environment; with gameVersionInt at 3620 this is "production-v0-3620".
         initializationOptions.SetEnvironmentName("production-v0-" + gameVersionInt);
        
-        if (UnityServices.State == ServicesInitializationState.Uninitialized)
-        {
-            await UnityServices.InitializeAsync(initializationOptions);
-        }
-        if (AuthenticationService.Instance == null)
-        {
-            authenticationInProgress = false;
-            return false;
-        }
         try
         {
+            if (UnityServices.State == ServicesInitializationState.Uninitialized)
+            {
+                await UnityServices.InitializeAsync(initializationOptions);
+            }
+            if (AuthenticationService.Instance == null)
+            {
+                authenticationInProgress = false;
+                return false;
+            }
             if (!AuthenticationService.Instance.IsSignedIn) await AuthenticationService.Instance.SignInAnonymouslyAsync();
         }
         catch
         {
-            // Any sign-in failure is reported as this version no longer being supported, and the
-            // in-progress flag is cleared so a later call can try again.
+            // Any initialisation or sign-in failure is reported as this version no longer being
+            // supported, and the in-progress flag is cleared so a later call can try again.
             errorMessage.SetMessage("Oh no! Sorry, v0.362 no longer supports online multiplayer. Please update to a newer version if available.");
             authenticationInProgress = false;
             return false;
@@ -458,6 +459,9 @@ public class MatchmakingSystem : NetworkBehaviour
             if (openLobby.Name.ToLower() == lobbyName.ToLower() && lobby.Created >= openLobby.Created) // Prevent spam (Created lobbies may not be spotted fast enough by other new lobbies)
             {
                 DisconnectClient(PlayerNetworkId);
+                // Not online yet, so the disconnect above leaves the new lobby and driver alone.
+                DisposeNetworkDriverData();
+                await LobbyService.Instance.DeleteLobbyAsync(lobby.Id);
                 errorMessage.SetMessage("A different lobby was just created with the same name. Please enter a different lobby name.");
                 lobbyMenu.StartCreateLobbyCooldown();
                 return null;
@@ -1244,6 +1248,7 @@ public class MatchmakingSystem : NetworkBehaviour
                     UnloadScene(sceneToUnloadName.Key, false);
                 }
             }
+            scenesToUnload.RemoveAll(sceneToUnloadName => sceneToUnloadName.Value == loadedSceneName);
         }
     }
     /// <summary>

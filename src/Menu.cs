@@ -24,6 +24,7 @@ public abstract class Menu : NetworkBehaviour
     /// </summary>
     public override void OnDestroy()
     {
+        base.OnDestroy();
     } // OnDestroy()
 
     /// <summary>
@@ -50,6 +51,12 @@ public abstract class Menu : NetworkBehaviour
         if (subMenu && subMenu.gameObject.activeInHierarchy)
         {
             subMenu.Close();
+        }
+
+        // A menu that is already closed is not moved back a second time.
+        if (!gameObject.activeSelf)
+        {
+            return;
         }
 
         ToggleState(false);

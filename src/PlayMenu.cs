@@ -87,6 +87,9 @@ public class PlayMenu : Menu
         // To avoid a nasty bug, we need to early return if the online match selection menu is already open.
         if (subMenu.gameObject.activeSelf) return;
 
+        // Without a matchmaking system there is no online play to open.
+        if (!matchmakingSystem) return;
+
         // Authentication is awaited before the submenu opens. On failure, the local settings stay
         // as they are.
         bool authenticationSucceeded = await matchmakingSystem.Authenticate();

@@ -55,10 +55,10 @@ public class ScrollZone : MonoBehaviour {
         // Each child counts as one row; for 8 children, 5 visible and a row height of 40, the end
         // lies 120 above the start and the handle size is 0.625.
         float totalElements = targetScollable.transform.childCount;
-        //Maximum is minimum + number of elements beyond visible
-        maximumScrollYPosition = minimumScrollYPosition + rowHeight * (totalElements - maximumElementsVisibleAtOnce);
+        //Maximum is minimum + number of elements beyond visible, none when all of them fit
+        maximumScrollYPosition = minimumScrollYPosition + rowHeight * Mathf.Max(0f, totalElements - maximumElementsVisibleAtOnce);
         // Float division, since totalElements is a float; with fewer children than visible rows
-        // the size goes above 1 and the end lies below the start.
+        // the size goes above 1 and the end stays at the start.
         scrollbar.size = maximumElementsVisibleAtOnce / totalElements;
     }
 }

@@ -248,6 +248,11 @@ public class Setting : MonoBehaviour
         SaveSettingValue();
     }
 
+    private void OnDestroy()
+    {
+        MatchSettings.UnsubscribeFromReceivedSettingsChangedRPCEvent(UpdateUI);
+    }
+
     private void Start()
     {
         if (settingsSaved == false)

@@ -301,8 +301,14 @@ public class TwoPlayerOnlineTests : IClassFixture<EngineFixture>
         // A floating-blocks share above this game's slider (0–40) is clamped when the mutator loads it.
         mutators[0].mutatorSettings = new[] { new Setting.SettingData(Setting.SettingNames.FloatingBlocks, Setting.SettingTypes.Toggle, 1, 1),
             new Setting.SettingData(Setting.SettingNames.FloatingBlocks, Setting.SettingTypes.Slider, 90, 90) };
+        // The settings menus of the main menus before this one are gone and take no part.
+        var logged = new System.Collections.Generic.List<string>();
+        Action<string> log = logged.Add;
+        EngineLoop.Logged += log;
         OtherPlayer.Rpc(MatchSettings.Singleton, "UpdateGameSettingsJoiningClientRpc", (object)settings);
         OtherPlayer.Rpc(MatchSettings.Singleton, "UpdateMutatorSettingsJoiningClientRpc", (object)mutators);
+        EngineLoop.Logged -= log;
+        Assert.Empty(logged);
         Assert.Contains("[Match Preset] Long", Do());
         OtherPlayer.Rpc(GameLobby.Singleton, "ReadyUpClientRpc", 0, true);
         screen = Do("click Ready", "wait 1.5");

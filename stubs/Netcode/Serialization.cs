@@ -10,7 +10,10 @@ namespace Unity.Collections
 
 namespace Unity.Netcode
 {
-    public class FastBufferWriter { }
+    public class FastBufferWriter
+    {
+        public void WriteValueSafe(string s) { }
+    }
 
     public class FastBufferReader
     {
