@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs J1, J2 and J5–J10 and the scoring rules, played through the start program.</summary>
+/// <summary>Local matches and the scoring rules, played through the start program.</summary>
 public class LocalMatchTests
 {
     /// <summary>A local match with the short preset: 16 columns, 8 rows (bottom row 112–127), 4 to win, 40 turns.</summary>

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs J11–J16 (mutators and power-ups) through the start program, and the power-up rules.</summary>
+/// <summary>Mutators and power-ups through the start program, and the power-up rules.</summary>
 public class MutatorTests
 {
     /// <summary>A local match (medium: 18 columns, 9 rows, bottom row 144–161) with a mutator preset and further settings.</summary>

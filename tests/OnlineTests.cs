@@ -14,7 +14,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs J17–J23 as far as one player shows them: the start program alone, no other player.</summary>
+/// <summary>Online play as far as one player shows it: the start program alone, no other player.</summary>
 public class OnlineTests
 {
     private static string[] Hosted(string name, string password, params string[] then) =>
@@ -192,7 +192,7 @@ public sealed class OtherPlayer : IDisposable
     }
 }
 
-/// <summary>Jobs J18–J23 with the other player on the stand-in services, played in this process.</summary>
+/// <summary>Online play with the other player on the stand-in services, played in this process.</summary>
 public class TwoPlayerOnlineTests : IClassFixture<EngineFixture>
 {
     /// <summary>Carries out the commands as the start program does and returns the screen.</summary>

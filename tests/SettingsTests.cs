@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs J3 (options) and J4 (local match settings), through the start program.</summary>
+/// <summary>Options and local match settings, through the start program.</summary>
 public class SettingsTests
 {
     [Fact]
