@@ -134,10 +134,10 @@ public class BombMutator : PowerUpMutator
 		List<Tile> tiles = new List<Tile>();
 
 		tiles.Add(gameManager.Tiles[centralTileIndex]);
-		tiles.Add(gameManager.Tiles[centralTileIndex].GetComponent<Tile>().Up.tile);
-		tiles.Add(gameManager.Tiles[centralTileIndex].GetComponent<Tile>().Left.tile);
-		tiles.Add(gameManager.Tiles[centralTileIndex].GetComponent<Tile>().Down.tile);
-		tiles.Add(gameManager.Tiles[centralTileIndex].GetComponent<Tile>().Right.tile);
+		tiles.Add(gameManager.Tiles[centralTileIndex].Up.tile);
+		tiles.Add(gameManager.Tiles[centralTileIndex].Left.tile);
+		tiles.Add(gameManager.Tiles[centralTileIndex].Down.tile);
+		tiles.Add(gameManager.Tiles[centralTileIndex].Right.tile);
 
 		foreach (Tile tile in tiles)
 		{

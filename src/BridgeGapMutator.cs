@@ -483,7 +483,7 @@ public class BridgeGapMutator : PowerUpMutator, Mutator.IMutatorSlider
                 Vector2 tetherDirection = Vector2.zero;
                 Counter connectedCounter = null;
 
-                if (thisCounter as Counter == Tethers[i].connectedCounter)
+                if (thisCounter == Tethers[i].connectedCounter)
                 {
                     tetherDirection = -Tethers[i].DirectionToOrigin;
                     connectedCounter = Tethers[i].originCounter;

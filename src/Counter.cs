@@ -957,11 +957,11 @@ public class Counter : NetworkBehaviour, ITether
         bool activatedByFling = false;
         Counter counterBeingFlung = mutatorManager.FlingPowerUp.CounterBeingFlung;
         IEnumerable<ITether.Tether> flungCountersTethers = null;
-        if (counterBeingFlung && ((ITether)counterBeingFlung).IsTethered)
+        if (counterBeingFlung && counterBeingFlung.IsTethered)
         {
             // Keeps only the flung counter's tethers that include this counter. The count is 0
             // when none of them do.
-            flungCountersTethers = ((ITether)counterBeingFlung).Tethers.Where(tether => tether.originCounter == this || tether.connectedCounter == this);
+            flungCountersTethers = counterBeingFlung.Tethers.Where(tether => tether.originCounter == this || tether.connectedCounter == this);
             if (flungCountersTethers.Count() != 0)
             {
                 activatedByFling = true;

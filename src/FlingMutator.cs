@@ -51,9 +51,9 @@ public class FlingMutator : PowerUpMutator
     /// <returns>A bool indicating if this tile has an existing counter with a gravity strength no greater than the gravity mutator's, false otherwise.</returns>
     public override bool IsPlacementValid(Tile pressedTile)
     {
-        // The enum cast compares Weak (0) and Strong (1) by order, so under Strong gravity
+        // GravityStrengths compares Weak (0) and Strong (1) by order, so under Strong gravity
         // counters of either strength can be flung, while under Weak only Weak ones can.
-        if (pressedTile.AssignedCounter && (int)pressedTile.AssignedCounter.GravityStrength <= (int)mutatorManager.GravityMutator.GravityStrength)
+        if (pressedTile.AssignedCounter && pressedTile.AssignedCounter.GravityStrength <= mutatorManager.GravityMutator.GravityStrength)
         {
             return true;
         }
@@ -308,8 +308,8 @@ public class FlingMutator : PowerUpMutator
         // The fling itself runs on the server from the values this client read.
         SendVariablesAndFlingServerRpc(pressedTile, flingForce, flingDirection);
 
-        this.flingForce = 0;
-        this.flingDirection = Vector2.zero;
+        flingForce = 0;
+        flingDirection = Vector2.zero;
     }
     #endregion
 

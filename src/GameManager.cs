@@ -157,7 +157,7 @@ public class GameManager : NetworkBehaviour
             return;
 
         // Ignore taking turns if the match has ended.
-        if (GameOver || processingEndTurnEvent || Counter.AreAnyCountersMoving || ((playerTakingTurn != "") && playerTakingTurn != WhoseTurnIsIt.Name.ToString()))
+        if (GameOver || processingEndTurnEvent || Counter.AreAnyCountersMoving || ((playerTakingTurn != "") && playerTakingTurn != WhoseTurnIsIt.Name))
             return;
 
         // Attempt to use the selected power-up on the pressed tile, which may also request a counter to be placed.
@@ -324,7 +324,7 @@ public class GameManager : NetworkBehaviour
             if (i >= tileObjects.Length) break;
             
             Tiles[i] = tileObjects[i].GetComponent<Tile>();
-            Tiles[i].GetComponent<Tile>().Index = i;
+            Tiles[i].Index = i;
             
             TotalTileCount = i + 1;
         }
@@ -597,8 +597,8 @@ public class GameManager : NetworkBehaviour
         {
             if (MatchmakingSystem.IsHostClient)
             {
-                this.DespawnNetworkComponents<Counter>();
-                this.DespawnNetworkComponents<TimelineEventGroup>();
+                DespawnNetworkComponents<Counter>();
+                DespawnNetworkComponents<TimelineEventGroup>();
                 
                 // Return to the main menu while enough clients are still connected to the match.
                 if (matchmakingSystem.ConnectedClients >= matchmakingSystem.MinimumConnectedPlayers)

@@ -163,10 +163,10 @@ public class Solutions : NetworkBehaviour
             Tile.AdjacentTile[] solutionTileDirections = new Tile.AdjacentTile[]
             {
                 // the top-down lines.
-                tile.GetComponent<Tile>().UpLeft,
-                tile.GetComponent<Tile>().Up,
-                tile.GetComponent<Tile>().UpRight,
-                tile.GetComponent<Tile>().Left
+                tile.UpLeft,
+                tile.Up,
+                tile.UpRight,
+                tile.Left
             };
 
             // Only four of the eight directions are walked, because GetScoringIndexes also
@@ -570,7 +570,7 @@ public class Solutions : NetworkBehaviour
             return false;
 
         // if a previous score has already been awarded from part of a line that this line has covered, continue to the next direction.
-        bool scoringLineRestricted = Solutions.IsSequenceInCollections(allRegisteredScoringIndexes.ToArray(), tileIndexes.ToArray(), out int differences);
+        bool scoringLineRestricted = IsSequenceInCollections(allRegisteredScoringIndexes.ToArray(), tileIndexes.ToArray(), out int differences);
 
         // if a blocked line differs from a registered line in all but one index, then do not award a score.
         if (tileIndexes.Count > 4 && differences == tileIndexes.Count - 1 && scoreType == ScoreTypes.BlockedLine)

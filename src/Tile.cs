@@ -42,7 +42,7 @@ public partial class Tile : MonoBehaviour
     /// A pseudo-binary tree. Stores the tile in any one of 8 directions away from the current tile.
     /// Most tiles store 8, but corners store 3 and square edges store 5.
     /// </summary>
-    private Tile.AdjacentTile[] adjacentTiles = new Tile.AdjacentTile[(int)Tile.TileID.Count];
+    private AdjacentTile[] adjacentTiles = new AdjacentTile[(int)TileID.Count];
 
     /// <summary>
     /// Because tiles are Instantiated at different parent sizes, this value can only be relied upon to act as x/y <see cref="float"/> values at 2, 5, 7, and 9, as those tiles are when they are selected.
@@ -242,7 +242,7 @@ public partial class Tile : MonoBehaviour
         // if not connected to lobby, single-player game.
         if (!MatchmakingSystem.IsOnline)
         {
-            gameManager.TakeTurn((gameManager.WhoseTurnIsIt.Name).ToString(), Index);
+            gameManager.TakeTurn(gameManager.WhoseTurnIsIt.Name, Index);
         }
         // if online, find which player the user is using and pass this index (Index).
         else
@@ -250,7 +250,7 @@ public partial class Tile : MonoBehaviour
             // if connected as host, find which player the locally controlled user is.
             if (MatchmakingSystem.IsHostClient)
             {
-                gameManager.TakeTurn(gameManager.ChosenPlayer.Name.ToString(), Index);
+                gameManager.TakeTurn(gameManager.ChosenPlayer.Name, Index);
             }
             else if (MatchmakingSystem.IsJoiningClient)
             {
@@ -264,7 +264,7 @@ public partial class Tile : MonoBehaviour
                 }
 
                 // tell the host (server) which tile was placed on.
-                gameManager.TakeTurnServerRpc(gameManager.ChosenPlayer.Name.ToString(), Index);
+                gameManager.TakeTurnServerRpc(gameManager.ChosenPlayer.Name, Index);
             }
         }
     }
