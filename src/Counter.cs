@@ -322,8 +322,7 @@ public class Counter : NetworkBehaviour, ITether
     // "IsScoring" property becomes true for a counter if the counter is being used as part of the solution path
     public void Scoring(bool isScoring)
     {
-        if (MatchmakingSystem.IsJoiningClient) { }
-        else IsScoring.Value = isScoring;
+        if (!MatchmakingSystem.IsJoiningClient) IsScoring.Value = isScoring;
     }
 
     [ClientRpc]
@@ -611,8 +610,7 @@ public class Counter : NetworkBehaviour, ITether
     public void PlaySpawnSound()
     {
         audioSource.clip = spawnSound;
-        float sfxVolume = GameSettingsMenu.SFXVolume;
-        audioSource.volume = sfxVolume;
+        audioSource.volume = GameSettingsMenu.SFXVolume;
         audioSource.Play();
     }
 
@@ -933,7 +931,7 @@ public class Counter : NetworkBehaviour, ITether
         {
             PlaySquashVFXNonHostClientRpc(squashTileIndex);
         }
-        GameObject particle = Instantiate(squashVFX, gameManager.Tiles[squashTileIndex].transform.position + GameManager.VFXOffset, Quaternion.identity);
+        Instantiate(squashVFX, gameManager.Tiles[squashTileIndex].transform.position + GameManager.VFXOffset, Quaternion.identity);
     }
     [ClientRpc]
     private void PlaySquashVFXNonHostClientRpc(int squashTileIndex)
@@ -1004,7 +1002,7 @@ public class Counter : NetworkBehaviour, ITether
             if (iterationsCounterToCheck.IsMoving)
             {
                 movingTetherCount++;
-                tetherVelocity += iterationsCounterToCheck.Rigidbody2D.velocity * 1f;
+                tetherVelocity += iterationsCounterToCheck.Rigidbody2D.velocity;
             }
         }
         if (movingTetherCount > 0)

@@ -168,8 +168,7 @@ public class GameLobby : NetworkBehaviour
             {
                 if(!ConnectedPlayers.ContainsKey(playerNetworkID))
                 {
-                    int playerIndex = i;
-                    ConnectedPlayers.Add(playerNetworkID, playerIndex);
+                    ConnectedPlayers.Add(playerNetworkID, i);
                 }
             }
         }

@@ -101,8 +101,7 @@ public class LoadingBlock : MonoBehaviour
         }
 
         // Moving the loading block
-        RectTransform _block = extension;
-        _block.position += moveDirection * Time.deltaTime * moveSpeed;
+        extension.position += moveDirection * Time.deltaTime * moveSpeed;
 
         // Checking if more loading blocks need to move in order to cover the screen while loading
         if ((!loadingScreen.HidingLoadingScreen && extension.position.y <= 0f) || (loadingScreen.HidingLoadingScreen && extension.position.y >= minimumYPosition))

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Threading.Tasks;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Persistent singleton that shows the bars while matchmaking loads or unloads a scene, and hides
@@ -182,8 +181,6 @@ public class LoadingScreen : MonoBehaviour
     }
     private async Task WaitForTimelineToInitialise()
     {
-        Scene _gameScene = SceneManager.GetSceneByName("Kinectris");
-
         // After a finished match no timeline is awaited, so the screen can rise straight away.
         if (gameManager && gameManager.GameOver)
         {

@@ -577,8 +577,7 @@ public class LobbyMenu : Menu
         connectedLobbyName.text = gameLobby.ConnectedLobby.Name;
         connectedLobbyPassword.text = savedLobbyPassword;
 
-        List<Unity.Services.Lobbies.Models.Player> playerDatas = gameLobby.ConnectedLobby.Players;
-        foreach (Unity.Services.Lobbies.Models.Player playerData in playerDatas)
+        foreach (Unity.Services.Lobbies.Models.Player playerData in gameLobby.ConnectedLobby.Players)
         {
             // Players whose lobby data lacks the name or network ID keys are skipped and their
             // slot stays as it was.
@@ -733,8 +732,7 @@ public class LobbyMenu : Menu
         // ConnectedPlayers maps a network ID to the slot index that gets reset.
         if (!gameLobby.ConnectedPlayers.ContainsKey(playerNetworkId)) return;
 
-        int playerIndex;
-        gameLobby.ConnectedPlayers.TryGetValue(playerNetworkId, out playerIndex);
+        gameLobby.ConnectedPlayers.TryGetValue(playerNetworkId, out int playerIndex);
 
         ResetPlayerDetails(playerIndex);
     }

@@ -654,7 +654,7 @@ public class MatchmakingSystem : NetworkBehaviour
     public async Task LoadMainMenu(bool disconnectFromLobby, LoadSceneMode loadMode, bool unloadWhenReplaced)
     {
         // The disconnect only runs when both conditions hold; a local player never calls it here.
-        if (IsOnline & disconnectFromLobby)
+        if (IsOnline && disconnectFromLobby)
         {
             DisconnectClient(PlayerNetworkId);
         }
@@ -1156,7 +1156,6 @@ public class MatchmakingSystem : NetworkBehaviour
     /// <param name="showLoadingScreen">Whether to open the loading screen when unloading the scene.</param>
     private async void UnloadScene(Scene sceneToUnload, bool showLoadingScreen)
     {
-        Scene reference = SceneManager.GetSceneByName(sceneToUnload.name);
         // Unity cannot unload the last loaded scene, so nothing happens when only one scene is
         // open.
         if (SceneManager.loadedSceneCount > 1) // The game won't like unloading the only scene

@@ -233,8 +233,7 @@ public abstract class PowerUpMutator : Mutator
         
         source.clip = soundToPlay;
         // The volume is read on every play, so changes to the settings apply to the next sound.
-        float volume = GameSettingsMenu.SFXVolume;
-        source.volume = volume;
+        source.volume = GameSettingsMenu.SFXVolume;
         
         source.Play();
     }
