@@ -51,8 +51,7 @@ public class Counter : NetworkBehaviour, ITether
 
     public static bool AreAnyCountersMoving { get; protected set; } = false;
     /// <summary>
-    /// The same offset as the Vector3.back used in LockCounterIntoTile. Keep them equal so spawned
-    /// and locked counters sit at the same depth.
+    /// The offset from its tile at which a spawned or locked counter sits.
     /// </summary>
     public static Vector3 CounterOffset { get; private set; } = Vector3.back;
     public bool IsTethered { get; set; } = false;
@@ -570,7 +569,7 @@ public class Counter : NetworkBehaviour, ITether
         // keep the flag set.
         AreAnyCountersMoving = !HaveAllCountersStoppedMoving();
         AssignToTile(parentTile != null ? parentTile.Index : mostRecentParentTile.Index);
-        SetPosition(parentTile.transform.position + Vector3.back);
+        SetPosition(parentTile.transform.position + CounterOffset);
         solutionsScript.CalculateScores(parentTile, true);
         // Checks if the counter was being flung, and then stops its flinging
         if (mutatorManager.FlingPowerUp.CounterBeingFlung == this)

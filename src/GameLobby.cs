@@ -385,7 +385,7 @@ public class GameLobby : NetworkBehaviour
                     if (ConnectedLobby.Players[i].Data != null &&
                         ConnectedLobby.Players[i].Data.ContainsKey(PlayersNetworkIdKey) &&
                         !string.IsNullOrEmpty(ConnectedLobby.Players[i].Data[PlayersNetworkIdKey].Value) &&
-                        ConnectedLobby.Players[i].Data[PlayersNetworkIdKey].Value != ((ulong)0).ToString())
+                        ConnectedLobby.Players[i].Data[PlayersNetworkIdKey].Value != NetworkManager.ServerClientId.ToString())
                     {
                         int clientIdToDisconnect = 0;
 
@@ -461,7 +461,7 @@ public class GameLobby : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)] //Server
     private void DisconnectByNetworkManagerServerRpc(ulong clientIdToDisconnect, ServerRpcParams serverRpcParams = default)
     {
-        if(!NetworkManager.IsServer || clientIdToDisconnect == 0)
+        if(!NetworkManager.IsServer || clientIdToDisconnect == NetworkManager.ServerClientId)
         {
             return;
         }

@@ -451,18 +451,18 @@ public class GameManager : NetworkBehaviour
         if (!MatchSettings.GameSettingsSaved) return;
 
         // Grid Size.
-        targetTileCount = MatchSettings.GameSettings[1].value;
+        targetTileCount = MatchSettings.GameSettings[(int)Setting.SettingNames.GridSize].value;
         for (int i = targetTileCount; i < tileObjects.Length; i++)
         {
             Destroy(tileObjects[i]); // Destroy excess tiles.
         }
-        GameObject.FindGameObjectWithTag("Tile Grid").GetComponentInChildren<GridLayoutGroup>().constraintCount = new[] { 16, 18, 20 }[MatchSettings.GameSettings[1].rawValue];
+        GameObject.FindGameObjectWithTag("Tile Grid").GetComponentInChildren<GridLayoutGroup>().constraintCount = new[] { 16, 18, 20 }[MatchSettings.GameSettings[(int)Setting.SettingNames.GridSize].rawValue];
         
         // Score-to-win amount.
-        ScoreToWin = MatchSettings.GameSettings[2].value;
+        ScoreToWin = MatchSettings.GameSettings[(int)Setting.SettingNames.ScoreToWin].value;
         
         // Maximum number of turns.
-        MaximumTurns = MatchSettings.GameSettings[3].value;
+        MaximumTurns = MatchSettings.GameSettings[(int)Setting.SettingNames.MaximumTurns].value;
     }
     // End of LoadMatchSettings.
 

@@ -207,21 +207,21 @@ public class GameOverMenu : Menu
 
         switch (statisticIndex)
         {
-            case 2:
+            case (int)MatchStatistic.StatisticType.Score:
 
                 // Score
                 matchStatistics[statisticIndex].SetValue(gameManager.Cross.Index, gameManager.Cross.Score.Value);
                 matchStatistics[statisticIndex].SetValue(gameManager.Circle.Index, gameManager.Circle.Score.Value);
                 break;
 
-            case 5:
+            case (int)MatchStatistic.StatisticType.HighestScoreStreak:
 
                 // Score Streak
                 matchStatistics[statisticIndex].SetValue(gameManager.Cross.Index, gameManager.Cross.HighestScoreStreak);
                 matchStatistics[statisticIndex].SetValue(gameManager.Circle.Index, gameManager.Circle.HighestScoreStreak);
                 break;
 
-            case 6:
+            case (int)MatchStatistic.StatisticType.HighestBlockStreak:
 
                 // Block Streak
                 matchStatistics[statisticIndex].SetValue(gameManager.Cross.Index, gameManager.Cross.HighestBlockStreak);

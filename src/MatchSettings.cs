@@ -34,7 +34,7 @@ public class MatchSettings : NetworkBehaviour
     private static Setting.SettingData[] gameSettings = new Setting.SettingData[4];
 
     // The values of the mutator settings. They are stored in an array that matches the list of mutator settings defined in the Mutators class file
-    private static MutatorSettings.SettingsData[] mutatorSettings = new MutatorSettings.SettingsData[5];
+    private static MutatorSettings.SettingsData[] mutatorSettings = new MutatorSettings.SettingsData[(int)Mutator.MutatorTypes.Count];
 
     public static Setting.SettingData[] GameSettings
     {

@@ -153,7 +153,7 @@ public partial class Player : NetworkBehaviour {
     //Reference to what power-up was selected last by the player
     private PowerUpMutator.PowerUpTypes selectedPowerUp = PowerUpMutator.PowerUpTypes.Unset;
     //List of the three power-ups (of types) the Player can use on their next turn
-    private PowerUpMutator[] collectedPowerUps = new PowerUpMutator[3];
+    private PowerUpMutator[] collectedPowerUps = new PowerUpMutator[(int)PowerUpMutator.PowerUpTypes.Count];
     private MutatorManager mutatorManager = null;
 
     #region // Netcode-synced variables
@@ -297,7 +297,7 @@ public partial class Player : NetworkBehaviour {
         //If all should be removed, remove them
         if (powerUpToRemove == PowerUpMutator.PowerUpTypes.Unset) {
             //Remove power-ups
-            collectedPowerUps = new PowerUpMutator[3];
+            collectedPowerUps = new PowerUpMutator[(int)PowerUpMutator.PowerUpTypes.Count];
             //Remove power-up selection
             selectedPowerUp = PowerUpMutator.PowerUpTypes.Unset;
             //Remove the cursor's helper icon
@@ -338,7 +338,7 @@ public partial class Player : NetworkBehaviour {
         //Increment the score accordingly
         switch (scoringMoveType) {
             //If the player made a scoring line, increment their score accordingly
-            case 0: {
+            case (int)Solutions.ScoreTypes.ScoringLine: {
                     // The current streak counts as a bonus before it is incremented, for example a
                     // 4-counter line with streak 2 scores 6 and the streak becomes 3.
                     Score.Value += pointsScored + ScoreStreak.Value;
@@ -352,7 +352,7 @@ public partial class Player : NetworkBehaviour {
                     break;
                 }
             //If the player blocked a scoring line, increment their score accordingly
-            case 1: {
+            case (int)Solutions.ScoreTypes.BlockedLine: {
                     // A block scores 1 plus the current block streak, for example 1 + 2 = 3
                     // points.
                     Score.Value += 1 + BlockStreak.Value;
@@ -363,7 +363,7 @@ public partial class Player : NetworkBehaviour {
                     break;
                 }
             //If the player completed a board, increment their score accordingly
-            case 2: { Score.Value += pointsScored; break; }
+            case (int)Solutions.ScoreTypes.AdditionalPoints: { Score.Value += pointsScored; break; }
             //If the player arrived home, increment their score and count last scorer as this player, ending the previous holder's streak
             default: {
                     if (LastScorer && LastScorer != this) {
@@ -412,7 +412,7 @@ public partial class Player : NetworkBehaviour {
     private void SetScoreStreak(int scoringMoveType) {
         switch(scoringMoveType) {
             //Score streak
-            case 0: {
+            case (int)Solutions.ScoreTypes.ScoringLine: {
                     //If the last scorer has no value, set this player to the last scorer
                     if (!LastScorer) { LastScorer = this; }
                     //If this player isn't the last scorer to gain score...
@@ -432,7 +432,7 @@ public partial class Player : NetworkBehaviour {
                     break;
                 }
             //Block streak
-            case 1: {
+            case (int)Solutions.ScoreTypes.BlockedLine: {
                     //If the last blocker has no value, set this player to the last blocker
                     if (!LastBlocker) { LastBlocker = this; }
                     //If this player isn't the last blocker to gain score...
@@ -458,14 +458,14 @@ public partial class Player : NetworkBehaviour {
     #region // Game events
 
     private void ScoreChanged(int oldScore, int newScore) {
-        gameOverMenu.UpdateMatchStatistic(2);
+        gameOverMenu.UpdateMatchStatistic((int)GameOverMenu.MatchStatistic.StatisticType.Score);
         RefreshScoreText(); 
     }
     private void ScoreStreakChanged(int oldStreak, int newStreak) {
         //Update highest score
         if (HighestScoreStreak < ScoreStreak.Value) {
             HighestScoreStreak = ScoreStreak.Value;
-            gameOverMenu.UpdateMatchStatistic(5);
+            gameOverMenu.UpdateMatchStatistic((int)GameOverMenu.MatchStatistic.StatisticType.HighestScoreStreak);
         }
         //Update your score streak text
         scoreStreakText.text = scoreStreakLabel + newStreak;
@@ -474,7 +474,7 @@ public partial class Player : NetworkBehaviour {
         //Update highest score
         if (HighestBlockStreak < BlockStreak.Value) {
             HighestBlockStreak = BlockStreak.Value;
-            gameOverMenu.UpdateMatchStatistic(6);
+            gameOverMenu.UpdateMatchStatistic((int)GameOverMenu.MatchStatistic.StatisticType.HighestBlockStreak);
         }
         //Update your block streak text
         blockStreakText.text = blockStreakLabel + newStreak;
@@ -562,8 +562,8 @@ public partial class Player : NetworkBehaviour {
     private void PlayScoringLineSoundClientRpc(int scoringLineTypeScored, float volume) {
         AudioClip audioToUse = null;
         switch(scoringLineTypeScored) {
-            case 0: audioToUse = scoringLineCreated; break;
-            case 1: audioToUse = scoringLineBlocked; break;
+            case (int)Solutions.ScoreTypes.ScoringLine: audioToUse = scoringLineCreated; break;
+            case (int)Solutions.ScoreTypes.BlockedLine: audioToUse = scoringLineBlocked; break;
             default: audioToUse = scoringLineCreated; break;
         }
         PlayScoringLineSoundLocal(audioToUse, volume);

@@ -105,7 +105,7 @@ public abstract class PowerUpMutator : Mutator
     {
         // An index of -1 updates the icons of every mutator, while any other index only updates
         // the mutator of that type.
-        if(gameManager == false || (powerUpindex != (int)powerUpType && powerUpindex != -1))
+        if(gameManager == false || (powerUpindex != (int)powerUpType && powerUpindex != (int)PowerUpTypes.Unset))
         {
             return;
         }

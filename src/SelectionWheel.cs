@@ -14,14 +14,14 @@ using UnityEngine.Events;
 public class SelectionWheel : NetworkBehaviour
 {
     // Holds all the currently selectable options
-    private bool[] options = new bool[3];
+    private bool[] options = new bool[(int)PowerUpMutator.PowerUpTypes.Count];
 
     // Stores the positions of the cursor and the nearest option
     private EventSystem eventSystem = null;
     private GraphicRaycaster graphicRaycaster = null;
     private PointerEventData pointerEventData = null;
     private PowerUpMutator.PowerUpTypes selectedOption;
-    private SelectionWheelOption[] selectionWheelOptions = new SelectionWheelOption[3];
+    private SelectionWheelOption[] selectionWheelOptions = new SelectionWheelOption[(int)PowerUpMutator.PowerUpTypes.Count];
 
     // Secondary icons
     [SerializeField]
@@ -167,7 +167,7 @@ public class SelectionWheel : NetworkBehaviour
 
         // An index of -1 means the whole set changed, so every icon is refreshed instead of one
         // slot.
-        if (powerUpIndex == -1)
+        if (powerUpIndex == (int)PowerUpMutator.PowerUpTypes.Unset)
         {
             RefreshPowerUpIcons();
         }

@@ -573,7 +573,7 @@ public class Solutions : NetworkBehaviour
         bool scoringLineRestricted = IsSequenceInCollections(allRegisteredScoringIndexes.ToArray(), tileIndexes.ToArray(), out int differences);
 
         // if a blocked line differs from a registered line in all but one index, then do not award a score.
-        if (tileIndexes.Count > 4 && differences == tileIndexes.Count - 1 && scoreType == ScoreTypes.BlockedLine)
+        if (tileIndexes.Count > scoreThreshold && differences == tileIndexes.Count - 1 && scoreType == ScoreTypes.BlockedLine)
         {
             return false;
         }

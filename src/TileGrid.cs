@@ -73,7 +73,7 @@ public class TileGrid : MonoBehaviour
 
         // Spacing is cast to int before multiplying, so fractional spacing is dropped; spacing is
         // counted once per column and once per row.
-        int horiz = (int)gridLayout.spacing.x * gridLayout.constraintCount;
+        int horiz = (int)gridLayout.spacing.x * columns;
         int vert = (int)gridLayout.spacing.y * rows;
 
         float width = (columns * gridLayout.cellSize.x) + horiz;
