@@ -201,7 +201,7 @@ public class BridgeGapMutator : PowerUpMutator, Mutator.IMutatorSlider
             /// Points from the origin counter towards the connected counter; the origin counter's checks
             /// use it as it is and the connected counter's checks flip it.
             /// </summary>
-            public Vector2 DirectionToOrigin { get => (connectedCounter.transform.position - originCounter.transform.position).normalized; private set { } }
+            public Vector2 DirectionToConnected { get => (connectedCounter.transform.position - originCounter.transform.position).normalized; private set { } }
             public float DistanceToOrigin { get => Vector2.Distance(originCounter.transform.position, connectedCounter.transform.position); private set { } }
             public bool anchored;
             
@@ -485,24 +485,24 @@ public class BridgeGapMutator : PowerUpMutator, Mutator.IMutatorSlider
 
                 if (thisCounter == Tethers[i].connectedCounter)
                 {
-                    tetherDirection = -Tethers[i].DirectionToOrigin;
+                    tetherDirection = -Tethers[i].DirectionToConnected;
                     connectedCounter = Tethers[i].originCounter;
                 }
                 else
                 {
-					tetherDirection = Tethers[i].DirectionToOrigin;
+					tetherDirection = Tethers[i].DirectionToConnected;
 					connectedCounter = Tethers[i].connectedCounter;
                 }
 
 				#region ORIGIN E.G. BELOW THIS
 				// DOWN
 				// ---------------------------------------------------------------------------
-				float dotProductDown = RoundedDotProduct(tetherDirection, Vector2.up, 1);
+				float dotProductUp = RoundedDotProduct(tetherDirection, Vector2.up, 1);
 
 				// Determine if this tether connects from this counter to a counter below it.
 				bool downSideSelected = false;
 
-                if (dotProductDown < 0)
+                if (dotProductUp < 0)
                     downSideSelected = true;
 
                 // ---------------------------------------------------------------------------
@@ -530,10 +530,10 @@ public class BridgeGapMutator : PowerUpMutator, Mutator.IMutatorSlider
                 #region CONDITIONS FOR SURPASSING TETHER LENGTH
 
 
-                bool tetherFallingConditions = dotProductDown == 1 && !TetherSurpassedTargetLength(Tethers[i]) && (connectedCounter.HeldInPlaceByTethers || !connectedCounter.ShouldFall(true)); ;
+                bool tetherFallingConditions = dotProductUp == 1 && !TetherSurpassedTargetLength(Tethers[i]) && (connectedCounter.HeldInPlaceByTethers || !connectedCounter.ShouldFall(true));
                 // Directly above a counter held by tethers or not using gravity: the counter below
                 // takes the lead and this one stays.
-                bool tetherTakingLeadConditions = dotProductDown == -1 && !TetherSurpassedTargetLength(Tethers[i]) && (connectedCounter.HeldInPlaceByTethers || !connectedCounter.UseGravity());
+                bool tetherTakingLeadConditions = dotProductUp == -1 && !TetherSurpassedTargetLength(Tethers[i]) && (connectedCounter.HeldInPlaceByTethers || !connectedCounter.UseGravity());
                 // A tether to a lower side counter tilts this counter; it is held when the
                 // opposite side is off the board or occupied.
                 bool tetherDiagonalTiltConditions = downSideSelected && ((leftSideSelected && (thisCounter.MostRecentParentTile.Right.tile == null || thisCounter.MostRecentParentTile.Right.tile.AssignedCounter))
@@ -546,7 +546,7 @@ public class BridgeGapMutator : PowerUpMutator, Mutator.IMutatorSlider
 
                 if (tetherFallingConditions || tetherTakingLeadConditions || tetherDiagonalTiltConditions)
                 {
-                    if (dotProductDown == 1)
+                    if (dotProductUp == 1)
                     {
                         // If we're 1 unit below and in the same column as the connected counter, then this counter is meant to fall.
                         HeldInPlaceByTethers = false;
@@ -569,7 +569,7 @@ public class BridgeGapMutator : PowerUpMutator, Mutator.IMutatorSlider
                 }
 
 				// If this counter isn't already considered fine to fall:
-				if (!consideringFalling || (downSideSelected && AllTethersSurpassedTargetLength()))
+				if (!consideringFalling || (downSideSelected && AnyTetherSurpassedTargetLength()))
                 {
                     tempTether.anchored = true;
                     anchoredTethers++;
@@ -629,14 +629,14 @@ public class BridgeGapMutator : PowerUpMutator, Mutator.IMutatorSlider
             if (MatchmakingSystem.IsJoiningClient || !tether.originCounter || !tether.connectedCounter)
                 return false;
 
-            Vector2 towardsOriginCounter = tether.DirectionToOrigin;
+            Vector2 towardsOtherCounter = tether.DirectionToConnected;
 
             if (this as Counter == tether.connectedCounter)
             {
-                towardsOriginCounter = -tether.DirectionToOrigin;
+                towardsOtherCounter = -tether.DirectionToConnected;
             }
 
-			float dotProductDown = RoundedDotProduct(towardsOriginCounter, Vector2.down, 1);
+			float dotProductDown = RoundedDotProduct(towardsOtherCounter, Vector2.down, 1);
 
             // Maps the rounded dot from -1..1 onto about 0.22..1.22, clamped to 0..1, so a tether
             // pulling straight down uses the longer bound, e.g. dot 0 gives 0.72.
@@ -661,9 +661,9 @@ public class BridgeGapMutator : PowerUpMutator, Mutator.IMutatorSlider
         }
 
         /// <summary>
-        /// True if any single tether has stretched past its limit, not all of them.
+        /// True if any single tether has stretched past its limit.
         /// </summary>
-        public bool AllTethersSurpassedTargetLength()
+        public bool AnyTetherSurpassedTargetLength()
         {
             if (MatchmakingSystem.IsJoiningClient || !IsTethered || Tethers.Count == 0)
                 return false;

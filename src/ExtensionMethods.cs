@@ -27,23 +27,23 @@ public static class ExtensionMethods
         bufferSerializer.SerializeValue(ref name);
     }
 
-    public static void WriteValueSafe(this FastBufferWriter writer, in Setting mutatorSettings)
+    public static void WriteValueSafe(this FastBufferWriter writer, in Setting setting)
     {
-        writer.WriteValueSafe(mutatorSettings.name);
+        writer.WriteValueSafe(setting.name);
     }
-    public static void ReadValueSafe(this FastBufferReader reader, out Setting mutatorSettings)
+    public static void ReadValueSafe(this FastBufferReader reader, out Setting setting)
     {
         // Like the MutatorSettings read, the string is skipped and a default Setting is returned.
         reader.ReadValueSafe(out string _);
-        mutatorSettings = new Setting();
+        setting = new Setting();
     }
-    public static void SerializeValue<TReaderWriter>(this BufferSerializer<TReaderWriter> bufferSerializer, ref Setting mutatorSettings) where TReaderWriter : IReaderWriter
+    public static void SerializeValue<TReaderWriter>(this BufferSerializer<TReaderWriter> bufferSerializer, ref Setting setting) where TReaderWriter : IReaderWriter
     {
         if (bufferSerializer.IsReader)
         {
-            mutatorSettings = new Setting();
+            setting = new Setting();
         }
-        string name = bufferSerializer.IsReader ? "" : mutatorSettings.name;
+        string name = bufferSerializer.IsReader ? "" : setting.name;
         bufferSerializer.SerializeValue(ref name);
     }
 }

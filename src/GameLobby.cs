@@ -19,7 +19,7 @@ public class GameLobby : NetworkBehaviour
     private const float maximumTimeBeforeReadyUpRPCSends = 1.0f;
     private float timeBeforeReadyUpRPCSends = 0;
     private bool readyUpRPCSent = true;
-    private bool readyStateAtLastReadyUpPC = false;
+    private bool readyStateAtLastReadyUpRPC = false;
 
     public bool JoiningInProgress { get; private set; } = false;
     public Lobby ConnectedLobby { get; private set; } = null;
@@ -103,9 +103,9 @@ public class GameLobby : NetworkBehaviour
         return ConnectedLobby;
     }
 
-    public async Task<bool> UpdatePlayerLobbyData(string playerName)
+    public async Task<bool> UpdatePlayerLobbyData(string playerId)
     {
-        if(ConnectedLobby == null || string.IsNullOrEmpty(playerName.Trim(' ')))
+        if(ConnectedLobby == null || string.IsNullOrEmpty(playerId.Trim(' ')))
         {
             return false;
         }
@@ -116,7 +116,7 @@ public class GameLobby : NetworkBehaviour
             {
                 { PlayerNameKey, new PlayerDataObject(
                         visibility: PlayerDataObject.VisibilityOptions.Member,
-                        value: playerName) },
+                        value: playerId) },
                 { PlayersNetworkIdKey, new PlayerDataObject(
                         visibility: PlayerDataObject.VisibilityOptions.Member,
                         value: matchmakingSystem.PlayerNetworkId.ToString()) }
@@ -125,7 +125,7 @@ public class GameLobby : NetworkBehaviour
 
         Lobby updatedLobby = await LobbyService.Instance.UpdatePlayerAsync(
             lobbyId: ConnectedLobby.Id,
-            playerId: playerName,
+            playerId: playerId,
             options: updatedPlayerOtions);
 
         if(ConnectedLobby == null) return false;
@@ -601,13 +601,13 @@ public class GameLobby : NetworkBehaviour
             return;
         }
 
-        if(IsReady == readyStateAtLastReadyUpPC)
+        if(IsReady == readyStateAtLastReadyUpRPC)
         {
             readyUpRPCSent = true;
             return;
         }
 
-        readyStateAtLastReadyUpPC = IsReady;
+        readyStateAtLastReadyUpRPC = IsReady;
 
         if(MatchmakingSystem.IsHostClient)
         {
@@ -624,7 +624,7 @@ public class GameLobby : NetworkBehaviour
     private void ResetReadyStateVariables()
     {
         IsReady = false;
-        readyStateAtLastReadyUpPC = false;
+        readyStateAtLastReadyUpRPC = false;
         readyUpRPCSent = true;
     }
 
@@ -702,10 +702,10 @@ public class GameLobby : NetworkBehaviour
         }
     }
 
-    private void SceneLoadEventCompleted(Scene arg0, LoadSceneMode arg1)
+    private void SceneLoadEventCompleted(Scene scene, LoadSceneMode loadSceneMode)
     {
         if(MatchmakingSystem.IsOnline) return;
-        SceneLoadEventCompleted(arg0.name);
+        SceneLoadEventCompleted(scene.name);
     }
 
     private void SceneLoadEventCompleted(string sceneName, LoadSceneMode loadSceneMode, List<ulong> clientsCompleted, List<ulong> clientsTimedOut)
@@ -739,10 +739,10 @@ public class GameLobby : NetworkBehaviour
                     return -1.0f;
                 }
 
-                int integer = ConvertCharToInt(numberSections[1][i]);
+                int digit = ConvertCharToInt(numberSections[1][i]);
                 float inc = Mathf.Pow(0.1f, i + 1);
 
-                for (int j = 0; j < integer; j++)
+                for (int j = 0; j < digit; j++)
                 {
                     convertedFloat += inc;
                 }

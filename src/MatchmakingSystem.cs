@@ -1238,25 +1238,25 @@ public class MatchmakingSystem : NetworkBehaviour
         }
         if (!IsJoiningClient)
         {
-            foreach (KeyValuePair<Scene, string> sceneToUnloadName in scenesToUnload)
+            foreach (KeyValuePair<Scene, string> pendingUnload in scenesToUnload)
             {
                 // An old scene is only unloaded once the scene meant to replace it has finished
                 // loading.
-                if (sceneToUnloadName.Value == loadedSceneName) // Wait till old scene fully loaded before unloading it
+                if (pendingUnload.Value == loadedSceneName) // Wait till old scene fully loaded before unloading it
                 {
-                    UnloadScene(sceneToUnloadName.Key, false);
+                    UnloadScene(pendingUnload.Key, false);
                 }
             }
-            scenesToUnload.RemoveAll(sceneToUnloadName => sceneToUnloadName.Value == loadedSceneName);
+            scenesToUnload.RemoveAll(pendingUnload => pendingUnload.Value == loadedSceneName);
         }
     }
     /// <summary>
     /// Checks when the scene load has completed and for information regarding that load.
     /// Currently useless for local games.
     /// </summary>
-    /// <param name="arg0">The loaded scene.</param>
-    /// <param name="arg1">The load state (additive or single).</param>
-    private void SceneLoadEventCompleted(Scene arg0, LoadSceneMode arg1)
+    /// <param name="scene">The loaded scene.</param>
+    /// <param name="loadSceneMode">The load state (additive or single).</param>
+    private void SceneLoadEventCompleted(Scene scene, LoadSceneMode loadSceneMode)
     {
         // Online loads are handled by the network load-completed event, so Unity's own event is
         // ignored then to avoid running twice.
@@ -1264,7 +1264,7 @@ public class MatchmakingSystem : NetworkBehaviour
         {
             return;
         }
-        SceneLoadEventCompleted(arg0.name);
+        SceneLoadEventCompleted(scene.name);
     }
     /// <summary>
     /// Checks when the scene loading event has completed for multiplayer scenes including which clients have completed.

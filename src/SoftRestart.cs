@@ -43,8 +43,8 @@ public class SoftRestart : MonoBehaviour
         SceneManager.sceneLoaded -= SceneLoadEventCompleted;
     }
 
-    private static void SceneLoadEventCompleted(Scene arg0, LoadSceneMode arg1)
+    private static void SceneLoadEventCompleted(Scene scene, LoadSceneMode loadSceneMode)
     {
-        SceneLoadEventCompleted(arg0.name);
+        SceneLoadEventCompleted(scene.name);
     }
 }

@@ -313,17 +313,17 @@ public partial class Tile : MonoBehaviour
         }
 
         // if the tile below has a counter...
-        bool downTileExists = Down.tile?.AssignedCounter;
+        bool tileBelowIsOccupied = Down.tile?.AssignedCounter;
 
         // True unless the tile below holds a power-up counter; an empty tile below also counts as
-        // true, so downTileExists is what rules that case out.
-        bool tileBelowIsUnoccupied = Down.tile?.AssignedCounter?.CounterType != Counter.CounterTypes.PowerUp;
+        // true, so tileBelowIsOccupied is what rules that case out.
+        bool tileBelowIsNotPowerUp = Down.tile?.AssignedCounter?.CounterType != Counter.CounterTypes.PowerUp;
 
         // if the tile beneath it doesn't exist...
-        bool tileBelowIsBelow = !Down.tile;
+        bool noTileBelow = !Down.tile;
 
         // set the tile grid to be interactable if the above statements came out true.
-        if ((!occupied || previousIsPowerUp) && (tileBelowIsBelow || downTileExists && tileBelowIsUnoccupied))
+        if ((!occupied || previousIsPowerUp) && (noTileBelow || tileBelowIsOccupied && tileBelowIsNotPowerUp))
         {
             ToggleTile(true, Color.white);
         }
@@ -366,14 +366,14 @@ public partial class Tile : MonoBehaviour
         FindAdjacentTiles();
 
         // save this tile's X and Y coordinates.
-        GridLayoutGroup tileGrid = GameObject.FindGameObjectWithTag("Tile Grid")?.GetComponent <GridLayoutGroup>();
-        if (tileGrid)
+        GridLayoutGroup grid = GameObject.FindGameObjectWithTag("Tile Grid")?.GetComponent <GridLayoutGroup>();
+        if (grid)
         {
             // Coordinates are 1-based, so index 0 on a 9-column grid is (1, 1) and index 10 is (2,
             // 2). Index is read here in Awake, so it has to be set before this runs or every tile
             // gets the coordinates of index -1.
-            XCoordinate = ((Index % tileGrid.constraintCount) + 1);
-            YCoordinate = ((Index / tileGrid.constraintCount) + 1);
+            XCoordinate = ((Index % grid.constraintCount) + 1);
+            YCoordinate = ((Index / grid.constraintCount) + 1);
             Coordinates = XCoordinate.ToString() + ", " + YCoordinate.ToString();
         }
     }
